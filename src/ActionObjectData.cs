@@ -21,6 +21,14 @@ public class ActionObjectData
     public PostObjects.PostObjectData target_post { get; set; }
     public People.User target_user { get; set; }
     public CommentObjectData target_comment { get; set; }
+    /// <summary>
+    /// What the action is about: its kind ("post") and id (the post's slug).
+    /// </summary>
+    public (string, string id) subject { get; set; }
+    /// <summary>
+    /// The action's own URL; its part after "/cursor=" tells one action from another.
+    /// </summary>
+    public string video_url { get; set; }
 }
 
 /// <summary>

@@ -137,8 +137,7 @@ public class CommentObject : FollowerObject
 
     public void OnBlockCommentToggleClicked()
     {
-        // Chooses block or unblock from comment_data, which the callback does not update; only the
-        // button colour changes.
+        // Chooses block or unblock from comment_data, which the callback keeps up to date.
         if (!comment_data.is_blocked_by_you)
         {
             RestAPI.Instance.CreateCommentBlock(parent_post,
@@ -155,6 +154,7 @@ public class CommentObject : FollowerObject
 
     public void BlockCommentToggleClickedCallback(bool is_blocked_by_you)
     {
+        comment_data.is_blocked_by_you = is_blocked_by_you;
         _SetCommentBlockedByUserStatus(is_blocked_by_you);
     }
 
@@ -168,9 +168,8 @@ public class CommentObject : FollowerObject
 
     public void OnFlagCommentToggleClicked()
     {
-        // Flag state is read from the author, not the comment data, and the callback updates that
-        // author field.
-        if (!user.is_flagged_by_you)
+        // Flag state is read from the comment data, and the callback updates it.
+        if (!comment_data.is_flagged_by_you)
         {
             RestAPI.Instance.CreateCommentFlag(parent_post,
                                                         this,
@@ -186,7 +185,7 @@ public class CommentObject : FollowerObject
 
     public void FlagCommentToggleClickedCallback(bool is_flagged_by_you)
     {
-        user.is_flagged_by_you = is_flagged_by_you;
+        comment_data.is_flagged_by_you = is_flagged_by_you;
         _SetCommentFlaggedByUserStatus(is_flagged_by_you);
     }
 

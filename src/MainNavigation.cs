@@ -373,7 +373,7 @@ public class MainNavigation : MonoBehaviour
     public void ShopPelrilinStore()
     {
         FacebookScript.LogAppEvent("visited_pelrilin_store_from_app", 1.0f);
-        UserObjects.User.Instance.LogAppActivity("store_visit").WrapErrors();
+        RestAPI.Instance.LogAppActivity("store_visit").WrapErrors();
         // The query string is appended directly, so pelrilin_store_url must not already contain a
         // "?".
         Application.OpenURL(pelrilin_store_url + "?utm_source=pelrilin_app");

@@ -96,7 +96,7 @@ public class Map : MonoBehaviour
 
     private async Task loadTiles(decimal lat, decimal lon, int zoom) {
 
-        string url = string.Format("https://maps.tilehosting.com/{5}styles/{4}/{0}/{1}/{2}@2x.png?key={3}", zoom, lon, lat, map_key, style, tag_prefix);
+        string url = string.Format(map_base_url + "{5}styles/{4}/{0}/{1}/{2}@2x.png?key={3}", zoom, lon, lat, map_key, style, tag_prefix);
 
         // One plane is created lazily and reused on later calls, so its scale, material and parent
         // are set only once.
@@ -115,7 +115,7 @@ public class Map : MonoBehaviour
     
 
     private async Task loadTile(int xtile, int ytile, int zoom, GameObject tile) {
-        string url = string.Format("https://maps.tilehosting.com/{5}styles/{4}/{0}/{1}/{2}@2x.png?key={3}", zoom, xtile, ytile, map_key, style, tag_prefix);
+        string url = string.Format(map_base_url + "{5}styles/{4}/{0}/{1}/{2}@2x.png?key={3}", zoom, xtile, ytile, map_key, style, tag_prefix);
 
         await GeneralUtilities.Instance.SetImageFromUrl(url, tile);
         // Each loaded tile appends its x and then its y, so entries come in pairs.
@@ -235,7 +235,7 @@ public class Map : MonoBehaviour
             int width = 2048;
             int height = 2048;
 
-            string url = string.Format("https://maps.tilehosting.com/{6}styles/{5}/static/{0},{1},{2}/{3}x{4}.png?key=YOUR_MAP_KEY", longitude, latitude, _settings.zoom, width, height, style, tag_prefix);
+            string url = string.Format(map_base_url + "{6}styles/{5}/static/{0},{1},{2}/{3}x{4}.png?key={7}", longitude, latitude, _settings.zoom, width, height, style, tag_prefix, map_key);
 
             var masterTileMaterial = MasterTile.GetComponent<Renderer>();
             var material = masterTileMaterial.material;
@@ -277,8 +277,8 @@ public class Map : MonoBehaviour
     private void ScaleMap(int zoom) {
 
         float zoom_scale_factor = 0.0f;
-        // A zoom outside 12 to 20 leaves the factor at 0, which scales the container to zero and
-        // hides the map. zoom_scale_21 is never read.
+        // A zoom outside 12 to 21 leaves the factor at 0, which scales the container to zero and
+        // hides the map.
         if (zoom == 12) {
             zoom_scale_factor = zoom_scale_12;
         } else if (zoom == 13) {
@@ -297,6 +297,8 @@ public class Map : MonoBehaviour
             zoom_scale_factor = zoom_scale_19;
         } else if (zoom == 20) {
             zoom_scale_factor = zoom_scale_20;
+        } else if (zoom == 21) {
+            zoom_scale_factor = zoom_scale_21;
         } else {
             zoom_scale_factor = 0.0f;
         }

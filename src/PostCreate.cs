@@ -39,6 +39,7 @@ public partial class PostCreate : MonoBehaviour
     public float post_create_delay = 0.2f; //200ms
     public int max_posts = 15;
     public int max_active_videos = 15;
+    public float wait_time = 0.02f;
 
     #endregion
 
@@ -163,7 +164,7 @@ public partial class PostCreate : MonoBehaviour
             // preview is skipped.
             try
             {
-                GeneralUtilities.Instance.SetImageFromUrl(pending_media_file["image"], CreatePostPicContainer, fetch_header: false, loading_indicator: true).WrapErrors();
+                GeneralUtilities.Instance.SetImageFromUrl(pending_media_file["image"], CreatePostPicContainer).WrapErrors();
             }
             catch (Exception ex)
             {
@@ -186,7 +187,7 @@ public partial class PostCreate : MonoBehaviour
         {
             
             FacebookScript.LogAppEvent("created_post", 1);
-            GeneralUtilities.Instance.SetImageFromUrl("file://" + Application.dataPath + "/SampleImages/TemplatePostPic.jpg", CreatePostPicContainer, fetch_header: false).WrapErrors();
+            GeneralUtilities.Instance.SetImageFromUrl("file://" + Application.dataPath + "/SampleImages/TemplatePostPic.jpg", CreatePostPicContainer).WrapErrors();
             var player = CreatePostVideoContainer.GetComponent<VideoPlayer>();
             if (player)
             {
@@ -268,11 +269,11 @@ public partial class PostCreate : MonoBehaviour
 
 
     /// <summary>
-    /// Passes new_posts_only false, so every post is requested, not just new ones.
+    /// Requests the posts near the current GPS position; GetPosts builds the new ones.
     /// </summary>
     public async Task GetPostsFromServer()
     {
-        await RestAPI.Instance.GetPosts(new_posts_only: false);
+        await RestAPI.Instance.GetPosts();
     }
 
     public async Task SendPostToServer(PostObjectData post_object)
@@ -450,13 +451,13 @@ public partial class PostCreate : MonoBehaviour
     }
 
     /// <summary>
-    /// Creates the posts one after another, awaiting each before the next. A null post_objects list
+    /// Creates the posts one after another, awaiting each before the next. A null results list
     /// throws.
     /// </summary>
     public async Task CreatePostsFromServer(
         PostListSearchData post_list_search_data)
     {
-        List<PostObjectData> post_objects = post_list_search_data.post_objects;
+        List<PostObjectData> post_objects = post_list_search_data.results;
         foreach (PostObjectData post_object_data in post_objects)
         {
             var post = await Instance.CreatePostsFromServer(post_object_data: post_object_data);
@@ -661,7 +662,7 @@ public partial class PostCreate : MonoBehaviour
     {
         try
         {
-            GeneralUtilities.Instance.SetImageFromUrl("file://" + Application.dataPath + "/SampleImages/TemplatePostPic.jpg", CreatePostPicContainer, fetch_header: false).WrapErrors();
+            GeneralUtilities.Instance.SetImageFromUrl("file://" + Application.dataPath + "/SampleImages/TemplatePostPic.jpg", CreatePostPicContainer).WrapErrors();
         }
         catch (Exception ex)
         {
@@ -760,7 +761,7 @@ public partial class PostCreate : MonoBehaviour
 
 
                             counter += 1;
-                            GeneralUtilities.Instance.SetImageFromUrl(post_image.image, postScript.ImageContentImageObject, fetch_header: false).WrapErrors();
+                            GeneralUtilities.Instance.SetImageFromUrl(post_image.image, postScript.ImageContentImageObject).WrapErrors();
 
                         }
                         catch

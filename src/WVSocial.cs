@@ -285,11 +285,11 @@ public class WVSocial : MonoBehaviour
         {
             foreach (Transform child in post_object.LikesContainer.transform)
             {
-                // Destroy takes effect at the end of the frame, so the duplicate scan below still
-                // sees the old children. A user already shown can then be skipped and end up
-                // missing once those rows are gone.
+                // Destroy takes effect at the end of the frame; the rows are detached below, so
+                // the duplicate scan does not see them.
                 GameObject.Destroy(child.gameObject);
             }
+            post_object.LikesContainer.transform.DetachChildren();
         }
 
         foreach (LikeObjectData like in like_search_data.results)
@@ -364,6 +364,7 @@ public class WVSocial : MonoBehaviour
             {
                 GameObject.Destroy(child.gameObject);
             }
+            post_object.FollowersContainer.transform.DetachChildren();
         }
 
         foreach (FollowObjectData follower in follower_list_search_data.results)
@@ -544,7 +545,7 @@ public class WVSocial : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads followed users, then fetches each to_user one by one before building rows, so one
+    /// Loads followed users, then fetches each followed_user one by one before building rows, so one
     /// request per result runs before anything is shown. If a lookup fails, the unfilled user is
     /// kept.
     /// </summary>
@@ -558,15 +559,15 @@ public class WVSocial : MonoBehaviour
         following_list_search_data = new_following_list_search_data;
         following_page_results_count = new_following_list_search_data.results.Count;
         
-        // Iterates over a copy made by ToList. The loop writes each item's to_user, not the list
-        // itself.
+        // Iterates over a copy made by ToList. The loop writes each item's followed_user, not the
+        // list itself.
         foreach (FollowObjectData follower in following_list_search_data.results.ToList())
         {
             try
             {
-                People.User user_search = await RestAPI.Instance.GetUser(follower.to_user);
+                People.User user_search = await RestAPI.Instance.GetUser(follower.followed_user.username);
                 
-                follower.to_user = user_search;
+                follower.followed_user = user_search;
             }
             catch (Exception ex)
             {
@@ -623,9 +624,7 @@ public class WVSocial : MonoBehaviour
         {
             await check_interval;
 
-            // This gates on FollowersContainer, not UserFollowingContainer, so paging and
-            // pull-to-refresh here only run while the followers container is active.
-            if (FollowersContainer.activeInHierarchy)
+            if (UserFollowingContainer.activeInHierarchy)
             {
                 float y_position = UserFollowingContainerContentRect.localPosition.y;
                 float y_size = UserFollowingContainerContentRect.sizeDelta.y;
@@ -687,9 +686,9 @@ public class WVSocial : MonoBehaviour
         {
             try
             {
-                People.User user_search = await RestAPI.Instance.GetUser(follower.to_user);
+                People.User user_search = await RestAPI.Instance.GetUser(follower.blocked_user.username);
 
-                follower.to_user = user_search;
+                follower.blocked_user = user_search;
             }
             catch (Exception ex)
             {
@@ -742,8 +741,7 @@ public class WVSocial : MonoBehaviour
         {
             await check_interval;
 
-            // Gated on FollowersContainer as well, like the following loop.
-            if (FollowersContainer.activeInHierarchy)
+            if (UserBlockingContainer.activeInHierarchy)
             {
                 float y_position = UserBlockingContainerContentRect.localPosition.y;
                 float y_size = UserBlockingContainerContentRect.sizeDelta.y;
@@ -793,7 +791,7 @@ public class WVSocial : MonoBehaviour
     /// </summary>
     public async Task LoadUserFeed(string next = null, string previous = null)
     {
-        ActionListSearchData new_action_object = await RestAPI.Instance.GetUserFeed(null, next);
+        ActionListSearchData new_action_object = await RestAPI.Instance.GetUserFeed(UserObjects.User.Instance.user, null, next);
 
         action_list_search_data = new_action_object;
         action_page_results_count = new_action_object.results.Count;
@@ -988,7 +986,7 @@ public class WVSocial : MonoBehaviour
     /// </summary>
     public async Task LoadUserPosts(string next = null, string previous = null)
     {
-        PostListSearchData new_post_list_search_data = await RestAPI.Instance.GetMyPostList(next);
+        PostListSearchData new_post_list_search_data = await RestAPI.Instance.GetPosts(true, next);
 
         post_list_search_data = new_post_list_search_data;
         my_posts_page_results_count = new_post_list_search_data.results.Count;
@@ -1011,8 +1009,13 @@ public class WVSocial : MonoBehaviour
                     PostGameObject.transform.SetParent(UserPostsContainer.transform, false);
                     
                     PostObject PostObject_Object = PostGameObject.GetComponent<PostObject>();
+                    PostObject_Object.object_title = post.title;
+                    PostObject_Object.object_text = post.text;
+                    PostObject_Object.object_description = post.description;
+                    PostObject_Object.object_slug = post.slug;
+                    PostObject_Object.post_type = post.post_type;
                     
-                    PostObject_Object.SetUpPost(post);
+                    PostObject_Object.SetUpPost(General.ViewMode.WindowMode, post);
                 }
                 catch (Exception wtf)
                 {
@@ -1052,9 +1055,9 @@ public class WVSocial : MonoBehaviour
                 {
                     try
                     {
-                        if (!string.IsNullOrEmpty(post_list_search_data.links.next))
+                        if (!string.IsNullOrEmpty(post_list_search_data.next))
                         {
-                            string forward_url = post_list_search_data.links.next;
+                            string forward_url = post_list_search_data.next;
                     
                             await WVSocial.Instance.LoadUserPosts(forward_url);
                         }

@@ -139,6 +139,7 @@ namespace PostObjects
         public CanvasGroup PostControlPanelCanvasGroup;
         
         public bool auto_focused_on_spawn;
+        public bool is_active_post;
 
         public TextLinkHandler text_link_handler;
 
@@ -1082,6 +1083,19 @@ namespace PostObjects
                 }
                 await new WaitForSeconds(0.2f);
             }
+        }
+
+        /// <summary>
+        /// An active post is tinted green on its background; an inactive one shows it plain.
+        /// </summary>
+        public void SetActivePostColor()
+        {
+            GetComponent<UnityEngine.UI.Image>().color = Color.green;
+        }
+
+        public void SetInactivePostColor()
+        {
+            GetComponent<UnityEngine.UI.Image>().color = Color.white;
         }
 
         public void DisablePost()

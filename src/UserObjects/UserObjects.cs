@@ -47,7 +47,7 @@ namespace UserObjects
         /// <summary>
         /// user uses People.User here, while the Facebook reply uses UserObject.
         /// </summary>
-        public User user { get; set; }
+        public People.User user { get; set; }
         public String token { get; set; }
         public List<string> non_field_errors { get; set; }
     }

@@ -1,0 +1,219 @@
+// Stand-in for the Unity engine's web requests (UnityWebRequest, UnityWebRequestTexture,
+// download handlers, WWW, WWWForm), for local runs and tests. Requests are real: HTTP through
+// System.Net.Http and file:// URLs read from disk, off the main thread; they count as done on the
+// main thread, in the frame after the answer arrived.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using UnityEngine.Networking;
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler : IDisposable
+    {
+        internal byte[] received;
+
+        public byte[] data { get { return received; } }
+
+        public string text
+        {
+            get { return received == null ? null : Encoding.UTF8.GetString(received); }
+        }
+
+        public bool isDone { get; internal set; }
+
+        public void Dispose() { }
+    }
+
+    public sealed class DownloadHandlerBuffer : DownloadHandler { }
+
+    /// <summary>Receives an image; texture is a Texture2D read from the bytes, or null when they are no PNG or JPEG.</summary>
+    public sealed class DownloadHandlerTexture : DownloadHandler
+    {
+        private Texture2D loaded;
+
+        public Texture2D texture
+        {
+            get
+            {
+                if (loaded == null && received != null)
+                {
+                    Texture2D candidate = new Texture2D(2, 2);
+                    if (candidate.LoadImage(received)) loaded = candidate;
+                }
+                return loaded;
+            }
+        }
+    }
+
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        public UnityWebRequest webRequest { get; internal set; }
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        internal static readonly HttpClient http = new HttpClient();
+
+        private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
+        private UnityWebRequestAsyncOperation operation;
+        internal byte[] body;
+        internal string body_content_type;
+
+        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+
+        public string url { get; set; }
+        public string method { get; set; }
+        public DownloadHandler downloadHandler { get; set; }
+        public long responseCode { get; private set; }
+        public string error { get; private set; }
+        public bool isNetworkError { get; private set; }
+        public bool isHttpError { get; private set; }
+        public bool isDone { get { return operation != null && operation.isDone; } }
+
+        public static UnityWebRequest Get(string uri)
+        {
+            return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
+        }
+
+        public void SetRequestHeader(string name, string value) { headers[name] = value; }
+
+        /// <summary>Starts the request; await the result or yield it from a coroutine.</summary>
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; create a new one.");
+            operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            Task.Run(Transfer);
+            return operation;
+        }
+
+        private async Task Transfer()
+        {
+            try
+            {
+                (long code, byte[] content) = await Fetch(url, method, body, body_content_type, headers);
+                responseCode = code;
+                if (code >= 400)
+                {
+                    isHttpError = true;
+                    error = "HTTP/1.1 " + code + " " + ReasonPhrase(code);
+                }
+                if (downloadHandler != null) downloadHandler.received = content;
+            }
+            catch (Exception e)
+            {
+                isNetworkError = true;
+                error = e is FileNotFoundException || e is DirectoryNotFoundException ? "Cannot find the file" : "Cannot connect to destination host";
+            }
+            if (downloadHandler != null) downloadHandler.isDone = true;
+            operation.Finish();
+        }
+
+        internal static string ReasonPhrase(long code)
+        {
+            return new HttpResponseMessage((System.Net.HttpStatusCode)code).ReasonPhrase;
+        }
+
+        // One request, off the main thread: a file:// URL is read from disk (code 200), anything
+        // else goes over HTTP.
+        internal static async Task<(long, byte[])> Fetch(string url, string method, byte[] body, string content_type, Dictionary<string, string> headers)
+        {
+            Uri uri = new Uri(url);
+            if (uri.IsFile)
+                return (200, await File.ReadAllBytesAsync(uri.LocalPath));
+
+            using (HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method ?? "GET"), uri))
+            {
+                if (body != null)
+                {
+                    request.Content = new ByteArrayContent(body);
+                    if (content_type != null)
+                        request.Content.Headers.TryAddWithoutValidation("Content-Type", content_type);
+                }
+                foreach (KeyValuePair<string, string> header in headers)
+                {
+                    if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value) && request.Content != null)
+                        request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
+                using (HttpResponseMessage response = await http.SendAsync(request))
+                    return ((long)response.StatusCode, await response.Content.ReadAsByteArrayAsync());
+            }
+        }
+
+        public void Dispose() { }
+    }
+
+    public static class UnityWebRequestTexture
+    {
+        public static UnityWebRequest GetTexture(string uri)
+        {
+            return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerTexture() };
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    /// <summary>Form fields sent url-encoded, as a browser form would.</summary>
+    public class WWWForm
+    {
+        private readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+        public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
+
+        public byte[] data
+        {
+            get
+            {
+                string encoded = string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)));
+                return Encoding.UTF8.GetBytes(encoded);
+            }
+        }
+    }
+
+    /// <summary>The older web request: starts at construction (GET, or POST with a form); yield it to wait.</summary>
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        private readonly AsyncOperation operation = new AsyncOperation();
+        private byte[] received;
+
+        public WWW(string url) : this(url, (WWWForm)null) { }
+
+        public WWW(string url, WWWForm form)
+        {
+            this.url = url;
+            byte[] body = form?.data;
+            string content_type = form == null ? null : "application/x-www-form-urlencoded";
+            Task.Run(() => Transfer(form == null ? "GET" : "POST", body, content_type));
+        }
+
+        private async Task Transfer(string method, byte[] body, string content_type)
+        {
+            try
+            {
+                (long code, byte[] content) = await UnityWebRequest.Fetch(url, method, body, content_type, new Dictionary<string, string>());
+                received = content;
+                if (code >= 400) error = code + " " + UnityWebRequest.ReasonPhrase(code);
+            }
+            catch (Exception)
+            {
+                error = "Cannot connect to destination host";
+            }
+            operation.Finish();
+        }
+
+        public string url { get; private set; }
+        public bool isDone { get { return operation.isDone; } }
+        public override bool keepWaiting { get { return !operation.isDone; } }
+        /// <summary>Null unless the request failed.</summary>
+        public string error { get; private set; }
+        public byte[] bytes { get { return received ?? new byte[0]; } }
+        public string text { get { return received == null ? "" : Encoding.UTF8.GetString(received); } }
+
+        public void Dispose() { }
+    }
+}
