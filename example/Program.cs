@@ -28,6 +28,7 @@ namespace Example
             Commands commands = new Commands(scene);
             Host.RunFrame();
             Console.WriteLine("app started against " + server_url + "; commands: wait S, type OBJECT TEXT, click OBJECT METHOD [ARG], show OBJECT, location LAT LON ALT, heading DEG, media PATH, facebook-token TOKEN, pointer X Y, quit");
+            Console.WriteLine(commands.Run("show MainView"));
 
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
