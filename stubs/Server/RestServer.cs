@@ -109,6 +109,22 @@ namespace ServerReplacement
             listen_thread.Join(2000);
         }
 
+        /// <summary>
+        /// Read-only looks at the state, for tests: the app events received so far, and the
+        /// product of an account's subscription (null when it has none).
+        /// </summary>
+        public AppEvent[] AppEvents()
+        {
+            lock (gate)
+                return app_events.ToArray();
+        }
+
+        public string SubscriptionOf(string username)
+        {
+            lock (gate)
+                return FindUser(username)?.subscription_product;
+        }
+
         void Listen()
         {
             while (true)
