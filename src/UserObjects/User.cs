@@ -190,6 +190,10 @@ namespace UserObjects
             }
             Dictionary<string, string> media_file = AddMedia.pending_media_file;
             AddMedia.pending_media_file = null;
+            if (media_file == null)
+            {
+                return;
+            }
 
             ProfilePicObject pic_object = new ProfilePicObject();
             pic_object.title = user.username;
