@@ -324,7 +324,7 @@ namespace Example
             PostObject post = post_object.AddComponent<PostObject>();
             AddAuthor(post);
 
-            Child<GraphicRaycaster>(post_object, "PostRayBlocker");
+            post.PostRayBlocker = Child<GraphicRaycaster>(post_object, "PostRayBlocker").gameObject;
             post.detect_view_obj_collider = collider;
             post.ProfilePicContainer = post.follower_profile_pic.gameObject;
             post.UserNameText = post.FollowerUserUserNameText.gameObject;
