@@ -22,6 +22,9 @@ namespace Example
             }
 
             Host.Init();
+            // The phone the app runs on has a rear camera and a gyroscope.
+            Devices.AddWebCam("rear camera", false);
+            Devices.SetGyro(Quaternion.identity);
             Devices.persistent_data_path = Path.Combine(Path.GetTempPath(), "example-app-data");
             Directory.CreateDirectory(Devices.persistent_data_path);
             Scene scene = Scene.Build(server_url);
