@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Picks an image or a video from the camera or the gallery. The two camera-or-gallery popups set
 /// media_choice and close; the caller then asks AddMediaRequest, and the picked file arrives in
-/// pending_media_file under "image" or "video" while processing_media_file is cleared.
+/// pending_media_file under "image" or "video" (no key when the pick is cancelled) while
+/// processing_media_file is cleared.
 /// </summary>
 public class AddMedia : MonoBehaviour
 {
@@ -43,9 +44,12 @@ public class AddMedia : MonoBehaviour
 
         MediaPicker.Pick(video, from_camera, path =>
         {
+            // A cancelled pick answers an empty entry: PostCreate lists every answer with the
+            // post's media and reads each entry's keys.
+            pending_media_file = new Dictionary<string, string>();
             if (!string.IsNullOrEmpty(path))
             {
-                pending_media_file = new Dictionary<string, string>() { { video ? "video" : "image", path } };
+                pending_media_file[video ? "video" : "image"] = path;
             }
             processing_media_file = false;
         });
