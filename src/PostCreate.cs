@@ -919,7 +919,7 @@ public partial class PostCreate : MonoBehaviour
     }
 
     /// <summary>
-    /// Hides every post except those flagged as auto-focused on spawn.
+    /// Hides every post except the focused ones and those flagged as auto-focused on spawn.
     /// </summary>
     public async Task DisableInActivePosts()
     {
@@ -931,7 +931,7 @@ public partial class PostCreate : MonoBehaviour
             if (post != null)
             {
                 var post_object = post.GetComponent<PostObject>();
-                if (post_object.auto_focused_on_spawn == true)
+                if (post_object.auto_focused_on_spawn == true || post_object.is_focused == true)
                 {
                     post.SetActive(true);
                 }
