@@ -111,7 +111,7 @@ public class WVSocial : MonoBehaviour
     }
     
     /// <summary>
-    /// Appends one page of comments to the post's container without clearing it first. A comment
+    /// Adds one page of comments to the post's container without clearing it first. A comment
     /// whose slug already matches a shown CommentObject is skipped, so reloading the same page adds
     /// no duplicates. The duplicate scan walks every child for each result, so the cost grows with
     /// page size times shown rows.
@@ -153,6 +153,12 @@ public class WVSocial : MonoBehaviour
                         // Start has set it.
                         GameObject CommentGameObject = Instantiate(WVSocial.Instance.CommentTemplateObject) as GameObject;
                         CommentGameObject.transform.SetParent(post_object.CommentsContainer.transform, false);
+                        // The first page (a refresh) holds the newest comments: a new one goes
+                        // above the rows already shown, at its place on the page.
+                        if (next == null)
+                        {
+                            CommentGameObject.transform.SetSiblingIndex(comment_search_data.results.IndexOf(comment));
+                        }
 
                         CommentObject CommentObject_Object = CommentGameObject.GetComponent<CommentObject>();
 
