@@ -190,7 +190,7 @@ namespace UserObjects
             }
             Dictionary<string, string> media_file = AddMedia.pending_media_file;
             AddMedia.pending_media_file = null;
-            if (media_file == null)
+            if (!media_file.ContainsKey("image"))
             {
                 return;
             }
