@@ -55,7 +55,7 @@ namespace Example
                         Devices.SetHeading(Number(words[1]));
                         return string.Empty;
                     case "media":
-                        Devices.media_file = words.Length > 1 ? line.Trim().Substring(6) : null;
+                        Devices.media_file = words.Length > 1 ? System.IO.Path.GetFullPath(line.Trim().Substring(6)) : null;
                         return string.Empty;
                     case "facebook-token":
                         Devices.facebook_token = words.Length > 1 ? words[1] : null;

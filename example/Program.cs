@@ -13,6 +13,7 @@ namespace Example
         public static int Main(string[] args)
         {
             string server_url = "http://127.0.0.1:8765";
+            bool dev_login = Array.IndexOf(args, "--dev-login") >= 0;
             for (int i = 0; i + 1 < args.Length; i++)
             {
                 if (args[i] == "--server")
@@ -22,12 +23,12 @@ namespace Example
             }
 
             Host.Init();
-            // The phone the app runs on has a rear camera and a gyroscope.
+            // The phone the app runs on has a rear camera and a gyroscope, and is held upright.
             Devices.AddWebCam("rear camera", false);
-            Devices.SetGyro(Quaternion.identity);
+            Devices.SetGyro(Quaternion.Euler(90f, 0f, 0f));
             Devices.persistent_data_path = Path.Combine(Path.GetTempPath(), "example-app-data");
             Directory.CreateDirectory(Devices.persistent_data_path);
-            Scene scene = Scene.Build(server_url);
+            Scene scene = Scene.Build(server_url, dev_login);
             Commands commands = new Commands(scene);
             Host.RunFrame();
             Console.WriteLine("app started against " + server_url + "; commands: wait S, type OBJECT TEXT, click OBJECT METHOD [ARG], show OBJECT, location LAT LON ALT, heading DEG, media PATH, facebook-token TOKEN, pointer X Y, quit");

@@ -22,10 +22,10 @@ namespace Example
     {
         private readonly List<GameObject> roots = new List<GameObject>();
 
-        public static Scene Build(string server_url)
+        public static Scene Build(string server_url, bool dev_login = false)
         {
             Scene scene = new Scene();
-            scene.BuildAll(server_url.TrimEnd('/'));
+            scene.BuildAll(server_url.TrimEnd('/'), dev_login);
             return scene;
         }
 
@@ -72,10 +72,11 @@ namespace Example
         {
             RectTransform content = container.GetComponent<RectTransform>();
             content.sizeDelta = new Vector2(600f, 1000f);
+            container.AddComponent<ScrollContentObjectFix>();
             return content;
         }
 
-        private void BuildAll(string server_url)
+        private void BuildAll(string server_url, bool dev_login)
         {
             // Singletons, in the order their Start methods rely on each other.
             General general = Root("General").AddComponent<General>();
@@ -169,7 +170,7 @@ namespace Example
 
             // Templates, kept under an inactive holder as prefabs are kept out of the scene.
             GameObject templates = Root("Templates");
-            GameObject post_template = BuildPostTemplate(templates);
+            GameObject post_template = BuildPostTemplate(templates, ar_camera_cam);
             GameObject comment_template = BuildCommentTemplate(templates);
             GameObject follower_template = AddAuthor(Child<FollowerObject>(templates, "FollowerRow")).gameObject;
             GameObject like_template = BuildLikeTemplate(templates);
@@ -183,7 +184,7 @@ namespace Example
             general.check_if_seen_by_cam = false;
 
             rest_api.base_server_url = server_url;
-            rest_api.dev_login = false;
+            rest_api.dev_login = dev_login;
 
             navigation.InfoPopup = info_popup;
             navigation.InfoPopupText = info_popup_text;
@@ -312,11 +313,14 @@ namespace Example
         /// <summary>
         /// The post prefab: a world-space canvas with its windows, buttons, texts and lists.
         /// </summary>
-        private static GameObject BuildPostTemplate(GameObject templates)
+        private static GameObject BuildPostTemplate(GameObject templates, Camera event_camera)
         {
             GameObject post_object = Child(templates, "Post");
             post_object.GetComponent<RectTransform>().sizeDelta = new Vector2(600f, 800f);
-            post_object.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            post_object.transform.localScale = Vector3.one * 0.002f;
+            Canvas post_canvas = post_object.AddComponent<Canvas>();
+            post_canvas.renderMode = RenderMode.WorldSpace;
+            post_canvas.worldCamera = event_camera;
             post_object.AddComponent<Image>().color = Color.white;
             post_object.AddComponent<EventTrigger>();
             BoxCollider collider = post_object.AddComponent<BoxCollider>();

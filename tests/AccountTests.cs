@@ -66,9 +66,8 @@ namespace Tests
         [Fact]
         public void DevLogin_WhenSet_FillsFormWithDevCredentialsAndLogsIn()
         {
-            using AppRun run = new AppRun();
+            using AppRun run = new AppRun(dev_login: true);
             RestAPI rest_api = run.Find<RestAPI>("RestAPI");
-            rest_api.dev_login = true;
             run.Api(null, "POST", "/rest-auth/registration/", new { username = rest_api.dev_username, first_name = "Dev", last_name = "User", email = rest_api.dev_email, password1 = rest_api.dev_password, password2 = rest_api.dev_password });
 
             Assert.True(run.WaitFor(() => UserObjects.User.Instance.AppActivated));

@@ -27,13 +27,13 @@ namespace Tests
         public readonly RestServer server;
         public readonly Commands commands;
 
-        public AppRun(string min_app_version = "1.0.0", int page_size = 10, string notification_page_url = null)
+        public AppRun(string min_app_version = "1.0.0", int page_size = 10, string notification_page_url = null, bool dev_login = false)
         {
             server = RestServer.Start(RestServer.FreePort(), min_app_version, page_size);
             server.notification_page_url = notification_page_url;
             Host.Init();
             Devices.persistent_data_path = Directory.CreateTempSubdirectory("app-test-").FullName;
-            commands = new Commands(Scene.Build(server.BaseUrl));
+            commands = new Commands(Scene.Build(server.BaseUrl, dev_login));
             Host.RunFrame();
         }
 

@@ -161,7 +161,7 @@ namespace Tests
             Here.SignIn(run);
             run.Do("click MainNavigation OnCreatePostToggleClicked", "click MainNavigation OnImagePostClicked");
             Assert.True(run.Find("ImageCameraOrGalleryPopup").activeSelf);
-            run.Do("media " + Png(), "click AddMedia OnImageFromGalleryClicked");
+            run.Do("media " + Path.GetRelativePath(Directory.GetCurrentDirectory(), Png()), "click AddMedia OnImageFromGalleryClicked");
 
             RawImage preview = run.Find<RawImage>("CreatePostPic");
             Assert.True(run.WaitFor(() => preview.texture != null && preview.texture.width == 37));
@@ -224,7 +224,8 @@ namespace Tests
         public void PostActions_TurnGreenAsServerAnswers_SecondClickUndoes_DeleteOnlyOwn()
         {
             using AppRun run = new AppRun();
-            string slug = Here.OtherPost(run, run.OtherUser("bob"), "walk");
+            string bob = run.OtherUser("bob");
+            string slug = Here.OtherPost(run, bob, "walk");
             Here.SignIn(run);
             PostObject post = Here.WaitForPost(run, "PostFromServ_" + slug);
             Assert.False(post.DeletePostButton.activeSelf);
@@ -240,6 +241,10 @@ namespace Tests
             Assert.True((bool)stored["is_followed_by_you"] && (bool)stored["is_blocked_by_you"] && (bool)stored["is_flagged_by_you"]);
             Assert.Equal(1, (int)stored["likes_count"]);
             Assert.True((bool)stored["user"]["is_followed_by_you"] && (bool)stored["user"]["is_blocked_by_you"] && (bool)stored["user"]["is_flagged_by_you"]);
+
+            // A new post of the followed author is not followed itself.
+            PostObject next = Here.WaitForPost(run, "PostFromServ_" + Here.OtherPost(run, bob, "next"));
+            Assert.True(Here.IsGrey(next.FollowPostButton) && Here.IsGreen(next.FollowUserButton));
 
             run.Do(toggles.Select(t => "click " + post.name + " " + t).ToArray());
             Assert.True(run.WaitFor(() => buttons.All(Here.IsGrey)));
@@ -278,6 +283,7 @@ namespace Tests
             }
 
             Vector3 place = post.transform.localPosition;
+            Vector3 scale = post.transform.localScale;
             run.Do("click " + post.name + " ToggleFocus");
             Assert.Same(General.Instance.ActiveCamera.transform, post.transform.parent);
             run.Do("wait 0.5");
@@ -288,6 +294,7 @@ namespace Tests
             run.Do("click " + post.name + " ToggleFocus");
             Assert.Same(General.Instance.World.transform, post.transform.parent);
             Assert.Equal(place, post.transform.localPosition);
+            Assert.Equal(scale, post.transform.localScale);
             Assert.True(run.WaitFor(() => other.activeSelf));
             Assert.Equal(0f, post.PostControlPanelCanvasGroup.alpha);
         }
@@ -297,18 +304,22 @@ namespace Tests
         {
             using AppRun run = new AppRun();
             string bob = run.OtherUser("bob");
-            string slug = (string)run.Api(bob, "POST", "/api/posts/post_create/", new { title = "linked", text = "see https://example.org/x now", post_type = "text", lat = Here.lat, lon = Here.lon, alt = 1.6 })["slug"];
+            string slug = (string)run.Api(bob, "POST", "/api/posts/post_create/", new { title = "linked", text = "see https://example.org/x now", post_type = "text", lat = Here.lat + 0.0001, lon = Here.lon, alt = 1.6 })["slug"];
             Here.SignIn(run);
             PostObject post = Here.WaitForPost(run, "PostFromServ_" + slug);
             Assert.True(run.WaitFor(() => post.ContentTextObject.text.Contains("<link=\"https://example.org/x\">")));
 
-            // Character i of the text without tags lies at x in [i, i+1) from the rect's left edge.
+            // Character i of the text without tags lies at x in [i, i+1) from the rect's left edge;
+            // the pointer goes where the AR camera shows that place.
             Vector3[] corners = new Vector3[4];
             post.ContentTextObject.rectTransform.GetWorldCorners(corners);
-            string pointer = "pointer {0} " + ((corners[0].y + corners[1].y) / 2).ToString(CultureInfo.InvariantCulture);
-            run.Do(string.Format(CultureInfo.InvariantCulture, pointer, corners[0].x + 1.5f), "click " + post.name + "/ContentText OnPointerClick");
+            float width = post.ContentTextObject.rectTransform.rect.width;
+            string[] pointers = new[] { 1.5f, 10.5f }.Select(x => corners[0] + (corners[3] - corners[0]) * (x / width) + (corners[1] - corners[0]) * 0.5f)
+                .Select(place => General.Instance.ActiveCameraCam.WorldToScreenPoint(place))
+                .Select(screen => string.Format(CultureInfo.InvariantCulture, "pointer {0} {1}", screen.x, screen.y)).ToArray();
+            run.Do(pointers[0], "click " + post.name + "/ContentText OnPointerClick");
             Assert.Empty(Devices.opened_urls);
-            run.Do(string.Format(CultureInfo.InvariantCulture, pointer, corners[0].x + 10.5f), "click " + post.name + "/ContentText OnPointerClick");
+            run.Do(pointers[1], "click " + post.name + "/ContentText OnPointerClick");
             Assert.Equal(new[] { "https://example.org/x" }, Devices.opened_urls);
         }
     }

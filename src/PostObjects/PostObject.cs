@@ -244,7 +244,7 @@ namespace PostObjects
 
             // Each status is applied in its own try, so a missing button or null flag in one does
             // not stop the others. Failures leave that button's colour unchanged.
-            try { if (user.is_followed_by_you) { _SetPostFollowedByUserStatus(true); } else { _SetPostFollowedByUserStatus(false); } } catch (Exception e) { }
+            try { if (post.is_followed_by_you) { _SetPostFollowedByUserStatus(true); } else { _SetPostFollowedByUserStatus(false); } } catch (Exception e) { }
             try { if (post.is_blocked_by_you) { _SetPostBlockedByUserStatus(true); } else { _SetPostBlockedByUserStatus(false); } } catch (Exception e) { }
             try { if (post.is_flagged_by_you) { _SetPostFlaggedByUserStatus(true); } else { _SetPostFlaggedByUserStatus(false); } } catch (Exception e) { }
 

@@ -168,7 +168,8 @@ namespace TMPro
             if (text == null || text.rectTransform == null) return -1;
             Rect box = ScreenBox(text.rectTransform, camera);
             if (position.y < box.yMin || position.y > box.yMax) return -1;
-            double offset = position.x - box.xMin;
+            // The screen offset in units of the rectangle's own width.
+            double offset = (position.x - box.xMin) / box.width * text.rectTransform.rect.width;
             if (offset < 0) return -1;
             int character = (int)Math.Floor(offset);
             TMP_TextInfo info = text.textInfo;
