@@ -17,7 +17,7 @@ public partial class RestAPI
     /// <summary>
     /// Sends the request as it is described: method, JSON body, the session token when
     /// require_auth is set, and multipart form data (the JSON body as its "data" field, then each
-    /// form field and file) when files or form_fields are set. Fills response_data_json, and
+    /// file) when files are set. Fills response_data_json, and
     /// request_status with "SUCCESS" on a 2xx answer or the answer's status name otherwise.
     /// Runs off the main thread; a request that cannot be sent throws to the caller.
     /// </summary>
@@ -30,19 +30,12 @@ public partial class RestAPI
             request.Headers.Authorization = new AuthenticationHeaderValue("Token", this.session_token);
         }
 
-        if (request_object.files != null || request_object.form_fields != null)
+        if (request_object.files != null)
         {
             MultipartFormDataContent form = new MultipartFormDataContent();
             if (!string.IsNullOrEmpty(request_object.string_data))
             {
                 form.Add(new StringContent(request_object.string_data, Encoding.UTF8, request_object.content_type), "data");
-            }
-            if (request_object.form_fields != null)
-            {
-                foreach (string field_name in request_object.form_fields)
-                {
-                    form.Add(new StringContent(request_object.form_fields[field_name]), field_name);
-                }
             }
             if (request_object.files != null)
             {

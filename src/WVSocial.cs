@@ -807,8 +807,7 @@ public class WVSocial : MonoBehaviour
             switch (action.verb)
             {
                 case "shared":                    
-                    // Only post subjects are shown. The fetched post is not used afterwards, but a
-                    // failed fetch is outside the try, so it ends the whole load.
+                    // Only post subjects are shown. The fetched post is not used afterwards.
                     if (action.subject.Item1 == "post")
                     {
                         PostObjects.PostObject post_object = await RestAPI.Instance.GetPost(action.subject.id);

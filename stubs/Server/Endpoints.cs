@@ -83,8 +83,6 @@ namespace ServerReplacement
             if (errors.Count > 0)
                 return Json(400, errors);
             Account account = new Account { id = ++last_id, username = username, email = email, password_salt = NewKey(8) };
-            account.first_name = call.body.GetString("first_name") ?? string.Empty;
-            account.last_name = call.body.GetString("last_name") ?? string.Empty;
             account.password_hash = Hash(account.password_salt, password1);
             accounts.Add(account);
             // No mail goes out: the account can sign in at once.
@@ -92,8 +90,8 @@ namespace ServerReplacement
         }
 
         /// <summary>
-        /// The JSON body of UserLogin or the form of UserLoginDEPRECIATED; the name typed may be the
-        /// username or the e-mail, in either field.
+        /// The JSON body of UserLogin; the name typed may be the username or the e-mail, in either
+        /// field.
         /// </summary>
         Reply Login(Call call)
         {
@@ -142,7 +140,7 @@ namespace ServerReplacement
             return Json(200, new
             {
                 token = TokenOf(account),
-                user = new { pk = account.id, username = account.username, email = account.email, first_name = account.first_name, last_name = account.last_name },
+                user = new { username = account.username },
             });
         }
 
@@ -196,7 +194,7 @@ namespace ServerReplacement
             UploadedFile file = call.body.files.FirstOrDefault(f => f.field_name == "userimage") ?? call.body.files.FirstOrDefault();
             if (file == null)
                 return FieldError("image", "No file was submitted.");
-            account.picture = StoreMedia(file, "image", account, call.body.GetString("title") ?? file.file_name, "profile_images");
+            account.picture = StoreMedia(file, "image", "profile_images");
             return Json(200, UserJson(account, account));
         }
 
@@ -232,11 +230,8 @@ namespace ServerReplacement
             if (string.IsNullOrWhiteSpace(activity_type))
                 return FieldError("activity_type", "This field may not be blank.");
             string app_serial = call.body.GetString("app_serial");
-            string app_version = call.body.GetString("android_app_version") ?? call.body.GetString("ios_app_version");
-            app_events.Add(new AppEvent { activity_type = activity_type, note = call.body.GetString("note"), app_serial = app_serial, app_version = app_version, user = call.user, date = DateTime.UtcNow });
-            string username = call.user == null ? null : call.user.username;
-            int events_from_this_serial = app_events.Count(e => e.app_serial == app_serial);
-            return Json(201, new { detail = "event received", activity_type, app_serial, username, events_from_this_serial });
+            app_events.Add(new AppEvent { activity_type = activity_type, app_serial = app_serial, user = call.user });
+            return Json(201, new { detail = "event received" });
         }
 
         Reply VersionCheck(Call call)
@@ -247,7 +242,7 @@ namespace ServerReplacement
             if (string.IsNullOrWhiteSpace(version))
                 return Detail(400, "no app version sent");
             bool update_required = CompareVersions(version, min_app_version) < 0;
-            return Json(200, new { app_version = version, min_app_version, update_required });
+            return Json(200, new { update_required });
         }
 
         /// <summary>
@@ -278,7 +273,7 @@ namespace ServerReplacement
             if (string.IsNullOrWhiteSpace(product_id))
                 return FieldError("product_id", "This field may not be blank.");
             call.user.subscription_product = product_id;
-            return Json(201, new { username = call.user.username, product_id, date = DateTime.UtcNow });
+            return Json(201, new { product_id });
         }
 
         // ---- posts ----
@@ -334,7 +329,7 @@ namespace ServerReplacement
             {
                 bool video = (file.field_name ?? string.Empty).StartsWith("post_video") ||
                              (file.field_name != "post_images" && (file.content_type ?? string.Empty).StartsWith("video/"));
-                (video ? post.videos : post.images).Add(StoreMedia(file, video ? "video" : "image", call.user, file.file_name, video ? "post_videos" : "post_images"));
+                (video ? post.videos : post.images).Add(StoreMedia(file, video ? "video" : "image", video ? "post_videos" : "post_images"));
             }
             string post_type = body.GetString("post_type");
             post.post_type = !string.IsNullOrWhiteSpace(post_type) ? post_type : post.videos.Count > 0 ? "video" : post.images.Count > 0 ? "image" : "text";
@@ -346,13 +341,12 @@ namespace ServerReplacement
         /// <summary>
         /// Keeps an uploaded file and serves it back at /media/{folder}/{id}/{file name}.
         /// </summary>
-        Media StoreMedia(UploadedFile file, string kind, Account user, string title, string folder)
+        Media StoreMedia(UploadedFile file, string kind, string folder)
         {
-            Media media = new Media { id = ++last_id, kind = kind, title = title, data = file.data, user = user, date = DateTime.UtcNow };
+            Media media = new Media { id = ++last_id, kind = kind, data = file.data };
             string name = Regex.Replace(file.file_name ?? string.Empty, @"[^A-Za-z0-9._-]", "_").TrimStart('.');
             name = name.Length > 0 ? name : kind;
             string path = "/media/" + folder + "/" + media.id + "/" + name;
-            media.slug = kind + "-" + media.id;
             media.url = BaseUrl + path;
             media.content_type = ContentTypeOf(name, file.content_type);
             media_by_path[path] = media;

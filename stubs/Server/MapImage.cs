@@ -17,7 +17,7 @@ namespace ServerReplacement
 
         /// <summary>
         /// Size asked by a map path: ".../styles/{style}/static/{lon},{lat},{zoom}/{w}x{h}.png" gives
-        /// w by h; a tile ".../styles/{style}/{a}/{b}/{c}@2x.png" gives 512, without "@2x" 256.
+        /// w by h; a tile ".../styles/{style}/{a}/{b}/{c}@2x.png" gives 512.
         /// Returns false when the path is not a map image path.
         /// </summary>
         public static bool TryParseSize(string path, out int width, out int height)
@@ -28,15 +28,14 @@ namespace ServerReplacement
             if (styles < 0 || !path.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
                 return false;
             string rest = path.Substring(styles + "styles/".Length);
-            Match static_match = Regex.Match(rest, @"^[^/]+/static/[^/]+/(\d{1,5})x(\d{1,5})(@2x)?\.png$", RegexOptions.IgnoreCase);
+            Match static_match = Regex.Match(rest, @"^[^/]+/static/[^/]+/(\d{1,5})x(\d{1,5})\.png$", RegexOptions.IgnoreCase);
             if (static_match.Success)
             {
-                int scale = static_match.Groups[3].Success ? 2 : 1;
-                width = int.Parse(static_match.Groups[1].Value) * scale;
-                height = int.Parse(static_match.Groups[2].Value) * scale;
+                width = int.Parse(static_match.Groups[1].Value);
+                height = int.Parse(static_match.Groups[2].Value);
             }
-            else if (Regex.IsMatch(rest, @"^[^/]+/[^/]+/[^/]+/[^/]+\.png$", RegexOptions.IgnoreCase))
-                width = height = rest.EndsWith("@2x.png") ? 512 : 256;
+            else if (Regex.IsMatch(rest, @"^[^/]+/[^/]+/[^/]+/[^/]+@2x\.png$", RegexOptions.IgnoreCase))
+                width = height = 512;
             else
                 return false;
             return width >= 1 && height >= 1 && width <= max_side && height <= max_side;

@@ -7,7 +7,7 @@ namespace ServerReplacement
     public class Account
     {
         public int id;
-        public string username, email = string.Empty, first_name = string.Empty, last_name = string.Empty;
+        public string username, email = string.Empty;
         public string password_salt, password_hash; // no password for an account made by a Facebook login
         public string token;                        // one per account, made at its first sign-in
         public string facebook_token;               // the access token standing for its Facebook account
@@ -19,10 +19,8 @@ namespace ServerReplacement
     public class Media
     {
         public int id;
-        public string slug, title, kind, url, content_type; // kind: "image" or "video"; url: absolute
+        public string kind, url, content_type; // kind: "image" or "video"; url: absolute
         public byte[] data;
-        public Account user;
-        public DateTime date;
     }
 
     public class Post
@@ -72,8 +70,7 @@ namespace ServerReplacement
 
     public class AppEvent
     {
-        public string activity_type, note, app_serial, app_version;
+        public string activity_type, app_serial;
         public Account user;
-        public DateTime date;
     }
 }

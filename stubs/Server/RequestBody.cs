@@ -1,9 +1,8 @@
 // Replacement of the app's REST server for local runs and tests: reading request bodies (JSON,
-// url-encoded forms, and multipart/form-data with files, parsed binary-safe).
+// and multipart/form-data with files, parsed binary-safe).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -18,8 +17,7 @@ namespace ServerReplacement
 
     /// <summary>
     /// A request body as fields and files. A JSON object body gives its properties as fields; a
-    /// form gives its text fields; a multipart "data" part holding JSON is merged in as fields,
-    /// and the other text parts fill what it left unset.
+    /// multipart "data" part holding JSON is merged in as fields.
     /// </summary>
     public class RequestBody
     {
@@ -60,14 +58,6 @@ namespace ServerReplacement
                     throw new FormatException("multipart body without boundary");
                 parsed.ParseMultipart(body, boundary);
             }
-            else if (content_type.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
-            {
-                foreach (string pair in Encoding.UTF8.GetString(body).Split('&', StringSplitOptions.RemoveEmptyEntries))
-                {
-                    string[] key_value = pair.Split('=', 2);
-                    parsed.fields[WebUtility.UrlDecode(key_value[0])] = key_value.Length > 1 ? WebUtility.UrlDecode(key_value[1]) : string.Empty;
-                }
-            }
             else
             {
                 parsed.MergeJson(Encoding.UTF8.GetString(body));
@@ -101,7 +91,6 @@ namespace ServerReplacement
             if (position < 0)
                 throw new FormatException("multipart boundary not found");
             position += first_delimiter.Length;
-            List<KeyValuePair<string, string>> text_fields = new List<KeyValuePair<string, string>>();
             // After each delimiter: "--" closes the body, else a line end, headers, a blank line, content.
             while (!(position + 1 < body.Length && body[position] == '-' && body[position + 1] == '-'))
             {
@@ -119,14 +108,7 @@ namespace ServerReplacement
                     files.Add(new UploadedFile { field_name = field_name, file_name = file_name, content_type = part_type, data = content });
                 else if (field_name == "data")
                     MergeJson(Encoding.UTF8.GetString(content));
-                else if (field_name != null)
-                    text_fields.Add(new KeyValuePair<string, string>(field_name, Encoding.UTF8.GetString(content)));
                 position = content_end + delimiter.Length;
-            }
-            foreach (KeyValuePair<string, string> field in text_fields)
-            {
-                if (fields[field.Key] == null)
-                    fields[field.Key] = field.Value;
             }
         }
 

@@ -252,7 +252,7 @@ namespace ServerReplacement
 
         /// <summary>
         /// One page of items, page=N in the query (from 1). With links_shape the reply is
-        /// {links:{next,previous}, count, results}, else {next, previous, count, results}; next and
+        /// {links:{next,previous}, results}, else {next, previous, results}; next and
         /// previous are absolute URLs of the same list, or null at the ends.
         /// </summary>
         Reply Page<T>(Call call, IEnumerable<T> items, Func<T, object> to_json, bool links_shape)
@@ -267,8 +267,8 @@ namespace ServerReplacement
             string next = page < pages ? PageUrl(call, page + 1) : null;
             string previous = page > 1 ? PageUrl(call, page - 1) : null;
             if (links_shape)
-                return Json(200, new { links = new { next, previous }, count = all.Count, results });
-            return Json(200, new { next, previous, count = all.Count, results });
+                return Json(200, new { links = new { next, previous }, results });
+            return Json(200, new { next, previous, results });
         }
 
         string PageUrl(Call call, int page)
@@ -322,7 +322,7 @@ namespace ServerReplacement
             return (slug.Length > 0 ? slug + "-" : string.Empty) + id;
         }
 
-        // ---- JSON shapes of the app's data classes, with the flags as viewer sees them ----
+        // ---- JSON of the app's data classes (the fields it reads), with the flags as viewer sees them ----
 
         /// <summary>
         /// People.User.
@@ -331,14 +331,11 @@ namespace ServerReplacement
         {
             if (a == null)
                 return null;
-            object profile_image = a.picture == null ? null : new { title = a.picture.title, image = a.picture.url };
+            object profile_image = a.picture == null ? null : new { image = a.picture.url };
             return new
             {
-                id = a.id,
                 username = a.username,
-                user_detail_url = BaseUrl + "/api/accounts/users/" + Uri.EscapeDataString(a.username) + "/",
                 followers_count = CountTo("follow", a),
-                is_following_you = Has("follow", a, viewer),
                 is_followed_by_you = Has("follow", viewer, a),
                 is_blocked_by_you = Has("block", viewer, a),
                 is_flagged_by_you = Has("flag", viewer, a),
@@ -352,8 +349,8 @@ namespace ServerReplacement
         static object MediaJson(Media m)
         {
             if (m.kind == "video")
-                return new { title = m.title, date = m.date, slug = m.slug, user = m.user.id, video = m.url, video_url = m.url };
-            return new { title = m.title, date = m.date, slug = m.slug, user = m.user.id, image = m.url, image_url = m.url };
+                return new { video = m.url };
+            return new { image = m.url };
         }
 
         /// <summary>
@@ -367,9 +364,7 @@ namespace ServerReplacement
             {
                 title = p.title,
                 user = UserJson(p.user, viewer),
-                object_type = "Post",
                 post_type = p.post_type,
-                date = p.date,
                 description = p.description,
                 slug = p.slug,
                 text = p.text,
@@ -378,8 +373,6 @@ namespace ServerReplacement
                 lon = p.lon,
                 lat = p.lat,
                 alt = p.alt,
-                video_files = new string[0],
-                image_files = new string[0],
                 post_images = p.images.Select(MediaJson).ToList(),
                 post_videos = p.videos.Select(MediaJson).ToList(),
                 comments_count = comments.Count(c => c.post == p),
@@ -403,20 +396,12 @@ namespace ServerReplacement
                 return null;
             return new
             {
-                title = "comment by " + c.user.username,
-                url = BaseUrl + "/api/posts/post/post_" + c.post.slug + "/comment/comment_" + c.slug + "/",
                 from_user = UserJson(c.user, viewer),
                 slug = c.slug,
-                object_type = "Comment",
-                target_object_type = c.parent == null ? "Post" : "Comment",
                 text = c.text,
-                date = c.date,
-                commented_post = c.post.id,
                 parent_comment = CommentJson(c.parent, viewer),
                 is_blocked_by_you = Has("block", viewer, c),
                 is_flagged_by_you = Has("flag", viewer, c),
-                replies = comments.Count(r => r.parent == c),
-                likes_count = CountTo("like", c),
             };
         }
 
@@ -434,25 +419,13 @@ namespace ServerReplacement
         {
             Dictionary<string, object> json = new Dictionary<string, object>
             {
-                { "title", r.from.username + " " + r.kind + "s " + TargetName(r.target) },
                 { "from_user", UserJson(r.from, viewer) },
                 { "slug", r.kind + "-" + r.id },
-                { "object_type", char.ToUpperInvariant(r.kind[0]) + r.kind.Substring(1) },
-                { "target_object_type", r.target is Post ? "Post" : r.target is Comment ? "Comment" : "User" },
-                { "date", r.date },
             };
             if (r.kind == "like")
-            {
-                json["liked_post"] = r.target is Post ? ((Post)r.target).id : 0;
-                json["liked_comment"] = r.target is Comment ? ((Comment)r.target).id : 0;
-                json["replies"] = 0;
-                json["likes"] = CountTo("like", r.target);
                 return json;
-            }
             string prefix = r.kind == "follow" ? "followed_" : r.kind == "block" ? "blocked_" : "flagged_";
-            json[prefix + "post"] = PostJson(r.target as Post, viewer);
             json[prefix + "user"] = UserJson(r.target as Account, viewer);
-            json[prefix + "comment"] = CommentJson(r.target as Comment, viewer);
             return json;
         }
 
@@ -465,20 +438,11 @@ namespace ServerReplacement
             bool shared = a.verb == "shared";
             return new
             {
-                title = a.actor.username + " " + a.verb + " post_" + a.post.slug,
                 from_user = UserJson(a.actor, viewer),
-                slug = "action-" + a.id,
                 verb = a.verb,
-                object_type = "Action",
-                action_object_type = shared ? "Post" : "User",
-                target_object_type = "Post",
-                date = a.date,
                 action_post = shared ? PostJson(a.post, viewer) : null,
-                action_user = UserJson(a.actor, viewer),
-                action_comment = (object)null,
                 target_post = PostJson(a.post, viewer),
                 target_user = UserJson(a.post.user, viewer),
-                target_comment = (object)null,
                 subject = new { Item1 = "post", Item2 = a.post.slug },
                 video_url = BaseUrl + "/api/actions_list/cursor=" + a.id,
             };
