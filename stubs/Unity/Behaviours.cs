@@ -11,22 +11,18 @@ namespace UnityEngine
     {
         internal bool awoken;
         internal bool started;
-        // True between an OnEnable call and the matching OnDisable.
+        // True from an OnEnable call until "active in hierarchy and enabled" turns false.
         internal bool enable_called;
 
-        // Awake the first time the object is active in the hierarchy, then OnEnable or OnDisable
-        // whenever "active in hierarchy and enabled" changes.
+        // Awake the first time the object is active in the hierarchy, then OnEnable whenever
+        // "active in hierarchy and enabled" turns true.
         internal void RefreshLifecycle()
         {
             if (is_destroyed || ReferenceEquals(owner, null)) return;
             Callbacks callbacks = Callbacks.For(GetType());
             if (!owner.IsActiveInHierarchy)
             {
-                if (enable_called)
-                {
-                    enable_called = false;
-                    Call(callbacks.on_disable);
-                }
+                enable_called = false;
                 return;
             }
             if (!awoken)
@@ -41,10 +37,9 @@ namespace UnityEngine
                 enable_called = true;
                 Call(callbacks.on_enable);
             }
-            else if (!should_be_enabled && enable_called)
+            else if (!should_be_enabled)
             {
                 enable_called = false;
-                Call(callbacks.on_disable);
             }
         }
 
@@ -62,17 +57,6 @@ namespace UnityEngine
         internal bool HasUpdate { get { return Callbacks.For(GetType()).update != null; } }
 
         internal bool HasLateUpdate { get { return Callbacks.For(GetType()).late_update != null; } }
-
-        internal void OnDestroyed()
-        {
-            Callbacks callbacks = Callbacks.For(GetType());
-            if (enable_called)
-            {
-                enable_called = false;
-                Call(callbacks.on_disable);
-            }
-            if (awoken) Call(callbacks.on_destroy);
-        }
 
         // Exceptions from a message are logged and the frame goes on, as in the engine.
         private object Call(MethodInfo method)
@@ -95,26 +79,11 @@ namespace UnityEngine
             return FrameLoop.StartCoroutine(this, routine);
         }
 
-        public void StopAllCoroutines()
-        {
-            FrameLoop.StopCoroutines(this);
-        }
-
         /// <summary>Calls the named method (any visibility) after time seconds, then every repeatRate seconds.</summary>
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             if (repeatRate <= 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
             FrameLoop.AddInvoke(this, methodName, time, repeatRate);
-        }
-
-        public void CancelInvoke()
-        {
-            FrameLoop.CancelInvokes(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            FrameLoop.CancelInvokes(this, methodName);
         }
 
         // A parameterless instance method of the type or a base type, any visibility; the most
@@ -134,7 +103,7 @@ namespace UnityEngine
         {
             private static readonly ConcurrentDictionary<Type, Callbacks> cache = new ConcurrentDictionary<Type, Callbacks>();
 
-            public MethodInfo awake, on_enable, start, update, late_update, on_disable, on_destroy;
+            public MethodInfo awake, on_enable, start, update, late_update;
 
             public static Callbacks For(Type type)
             {
@@ -145,8 +114,6 @@ namespace UnityEngine
                     start = FindMethod(t, "Start"),
                     update = FindMethod(t, "Update"),
                     late_update = FindMethod(t, "LateUpdate"),
-                    on_disable = FindMethod(t, "OnDisable"),
-                    on_destroy = FindMethod(t, "OnDestroy"),
                 });
             }
         }
@@ -192,8 +159,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Work that finishes later (a web request); isDone turns true on the main thread, where the
-    /// completed event and awaiting code then run.
+    /// Work that finishes later (a web request); isDone turns true on the main thread, where
+    /// awaiting code then runs.
     /// </summary>
     public class AsyncOperation : YieldInstruction
     {
@@ -202,13 +169,6 @@ namespace UnityEngine
         private Action on_done;
 
         public bool isDone { get { return done; } }
-        public float progress { get { return done ? 1f : 0f; } }
-
-        public event Action<AsyncOperation> completed
-        {
-            add { WhenDone(() => value(this)); }
-            remove { }
-        }
 
         // Called from any thread when the work has ended.
         internal void Finish()

@@ -10,11 +10,6 @@ namespace UnityEngine
 {
     public partial class Object
     {
-        public static Object Instantiate(Object original)
-        {
-            return Instantiate<Object>(original);
-        }
-
         /// <summary>
         /// Clones original. For a GameObject (or a component, which clones its GameObject) the
         /// clone holds copies of every child and component, named "&lt;name&gt;(Clone)" at its root,

@@ -11,21 +11,14 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
         IPhonePlayer = 8,
         Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17
+        LinuxPlayer = 13
     }
 
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 
@@ -55,7 +48,7 @@ namespace UnityEngine
         /// <summary>Gives a location fix; location services count as enabled from then on.</summary>
         public static void SetLocation(double lat, double lon, double alt)
         {
-            fix = new LocationInfo((float)lat, (float)lon, (float)alt, FrameLoop.RealTime);
+            fix = new LocationInfo((float)lat, (float)lon, (float)alt);
             has_fix = true;
         }
 
@@ -182,20 +175,17 @@ namespace UnityEngine
         private readonly float lat;
         private readonly float lon;
         private readonly float alt;
-        private readonly double time_stamp;
 
-        internal LocationInfo(float lat, float lon, float alt, double time_stamp)
+        internal LocationInfo(float lat, float lon, float alt)
         {
             this.lat = lat;
             this.lon = lon;
             this.alt = alt;
-            this.time_stamp = time_stamp;
         }
 
         public float latitude { get { return lat; } }
         public float longitude { get { return lon; } }
         public float altitude { get { return alt; } }
-        public double timestamp { get { return time_stamp; } }
     }
 
     /// <summary>
@@ -222,15 +212,10 @@ namespace UnityEngine
 
         public LocationInfo lastData { get { return Devices.fix; } }
 
-        public void Start() { Start(10f, 10f); }
-        public void Start(float desiredAccuracyInMeters) { Start(desiredAccuracyInMeters, 10f); }
-
         public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters)
         {
             if (started_at < 0f) started_at = Time.time;
         }
-
-        public void Stop() { started_at = -1f; }
     }
 
     public sealed class Compass
@@ -316,11 +301,9 @@ namespace UnityEngine
 
 namespace UnityEngine.Video
 {
-    /// <summary>Plays the clip at url: the stand-in keeps the play state and the audio volumes.</summary>
+    /// <summary>Plays the clip at url: the stand-in keeps the play state; audio volumes are ignored.</summary>
     public sealed class VideoPlayer : Behaviour
     {
-        private readonly Dictionary<ushort, float> volumes = new Dictionary<ushort, float>();
-
         public string url { get; set; }
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }
@@ -347,12 +330,7 @@ namespace UnityEngine.Video
             isPaused = false;
         }
 
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) { volumes[trackIndex] = Mathf.Clamp01(volume); }
-
-        public float GetDirectAudioVolume(ushort trackIndex)
-        {
-            return volumes.TryGetValue(trackIndex, out float volume) ? volume : 1f;
-        }
+        public void SetDirectAudioVolume(ushort trackIndex, float volume) { }
     }
 }
 

@@ -10,8 +10,6 @@ namespace Facebook.Unity
 {
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public delegate void HideUnityDelegate(bool isUnityShown);
-
     public interface IResult
     {
         string Error { get; }
@@ -25,16 +23,12 @@ namespace Facebook.Unity
 
     public class AccessToken
     {
-        public AccessToken(string tokenString, string userId)
+        public AccessToken(string tokenString)
         {
             TokenString = tokenString;
-            UserId = userId;
         }
 
         public string TokenString { get; private set; }
-        public string UserId { get; private set; }
-
-        public static AccessToken CurrentAccessToken { get; internal set; }
     }
 
     internal sealed class LoginResult : ILoginResult
@@ -47,17 +41,14 @@ namespace Facebook.Unity
     public static class FB
     {
         public static bool IsInitialized { get; private set; }
-        public static bool IsLoggedIn { get; private set; }
 
         internal static void Reset()
         {
             IsInitialized = false;
-            IsLoggedIn = false;
-            AccessToken.CurrentAccessToken = null;
         }
 
         /// <summary>Initializes at once; onInitComplete runs next frame.</summary>
-        public static void Init(Action onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        public static void Init(Action onInitComplete = null, string authResponse = null)
         {
             IsInitialized = true;
             if (onInitComplete != null) FrameLoop.NextFrame(onInitComplete);
@@ -85,9 +76,7 @@ namespace Facebook.Unity
                 }
                 else
                 {
-                    result.AccessToken = new AccessToken(token, "local-user");
-                    AccessToken.CurrentAccessToken = result.AccessToken;
-                    IsLoggedIn = true;
+                    result.AccessToken = new AccessToken(token);
                 }
                 callback?.Invoke(result);
             });

@@ -27,7 +27,7 @@ namespace UnityEngine
         /// <summary>
         /// Makes the calling thread the main thread, with a SynchronizationContext whose posts run
         /// in the next frame. Calling it again resets everything: the scene, queued work,
-        /// coroutines, timers, Time, the devices, the store and the social login state.
+        /// coroutines, timers, Time, the devices, the store and the social SDK's init state.
         /// </summary>
         public static void Init() { FrameLoop.Init(); }
 
@@ -207,14 +207,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        internal static void StopCoroutines(MonoBehaviour behaviour)
-        {
-            foreach (Coroutine coroutine in coroutines)
-            {
-                if (ReferenceEquals(coroutine.behaviour, behaviour)) coroutine.finished = true;
-            }
-        }
-
         // Runs the routine to its next yield and records what it waits for.
         private static void Step(Coroutine coroutine)
         {
@@ -315,15 +307,6 @@ namespace UnityEngine
             invokes.Add(new InvokeTimer { behaviour = behaviour, method = method, next = time + delay, rate = rate });
         }
 
-        internal static void CancelInvokes(MonoBehaviour behaviour, string method_name)
-        {
-            foreach (InvokeTimer timer in invokes)
-            {
-                if (ReferenceEquals(timer.behaviour, behaviour) && (method_name == null || timer.method.Name == method_name))
-                    timer.cancelled = true;
-            }
-        }
-
         private static void RunInvokes()
         {
             foreach (InvokeTimer timer in invokes.ToArray())
@@ -395,12 +378,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Host.Write(Text(message)); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Host.Write("warning: " + Text(message)); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Host.Write("error: " + Text(message)); }
-        public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
 
         /// <summary>Writes "exception: Type: message (at the innermost frame)".</summary>
         public static void LogException(Exception exception)

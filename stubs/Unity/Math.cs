@@ -10,23 +10,9 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
-        public const float Epsilon = float.Epsilon;
-        public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
 
-        public static float Sin(float f) { return (float)Math.Sin(f); }
-        public static float Cos(float f) { return (float)Math.Cos(f); }
         public static float Tan(float f) { return (float)Math.Tan(f); }
-        public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-        public static float Abs(float f) { return Math.Abs(f); }
-        public static int Abs(int value) { return Math.Abs(value); }
-        public static float Min(float a, float b) { return a < b ? a : b; }
-        public static float Max(float a, float b) { return a > b ? a : b; }
-        public static int Min(int a, int b) { return a < b ? a : b; }
-        public static int Max(int a, int b) { return a > b ? a : b; }
-        public static int RoundToInt(float f) { return (int)Math.Round(f); }
 
         public static float Clamp(float value, float min, float max)
         {
@@ -39,8 +25,6 @@ namespace UnityEngine
         }
 
         public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
-
-        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
     }
 
     public struct Vector2 : IEquatable<Vector2>
@@ -50,34 +34,12 @@ namespace UnityEngine
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-        public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-        public static Vector2 one { get { return new Vector2(1f, 1f); } }
-
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
-        public float sqrMagnitude { get { return x * x + y * y; } }
-
-        public Vector2 normalized
-        {
-            get
-            {
-                float m = magnitude;
-                return m > 1e-5f ? this / m : zero;
-            }
-        }
-
         public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
-        public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-        public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
-        public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-        public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
 
         public bool Equals(Vector2 other) { return x.Equals(other.x) && y.Equals(other.y); }
         public override bool Equals(object other) { return other is Vector2 v && Equals(v); }
@@ -96,16 +58,12 @@ namespace UnityEngine
         public float z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
@@ -119,7 +77,6 @@ namespace UnityEngine
             }
         }
 
-        public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
 
         public static Vector3 Cross(Vector3 a, Vector3 b)
@@ -128,12 +85,6 @@ namespace UnityEngine
         }
 
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
 
         public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
         public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
@@ -287,8 +238,6 @@ namespace UnityEngine
             return FromAxes(r, u, f);
         }
 
-        public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
-
         // The rotation taking X, Y, Z to the orthonormal axes r, u, f (matrix columns).
         private static Quaternion FromAxes(Vector3 r, Vector3 u, Vector3 f)
         {
@@ -337,9 +286,6 @@ namespace UnityEngine
             return v + q.w * t + Vector3.Cross(u, t);
         }
 
-        public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 0.999999f; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
         public bool Equals(Quaternion other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
         public override bool Equals(object other) { return other is Quaternion q && Equals(q); }
         public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
@@ -362,12 +308,9 @@ namespace UnityEngine
 
         public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
         public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
-        public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
         public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
         public static bool operator ==(Color x, Color y)
         {
@@ -404,7 +347,6 @@ namespace UnityEngine
         public float yMin { get { return Math.Min(y, y + height); } }
         public float yMax { get { return Math.Max(y, y + height); } }
         public Vector2 min { get { return new Vector2(xMin, yMin); } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } }
         public Vector2 size { get { return new Vector2(width, height); } }
 
         public bool Contains(Vector2 point)
@@ -413,14 +355,9 @@ namespace UnityEngine
         }
 
         public bool Contains(Vector3 point) { return Contains(new Vector2(point.x, point.y)); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
-        }
     }
 
-    /// <summary>A plane: points p with Dot(normal, p) + distance == 0; the normal side is positive.</summary>
+    /// <summary>A plane: points p with GetDistanceToPoint(p) == 0; the normal side is positive.</summary>
     public struct Plane
     {
         private Vector3 plane_normal;
@@ -432,21 +369,9 @@ namespace UnityEngine
             plane_distance = -Vector3.Dot(plane_normal, inPoint);
         }
 
-        public Plane(Vector3 inNormal, float d)
-        {
-            plane_normal = inNormal.normalized;
-            plane_distance = d;
-        }
-
         public Vector3 normal { get { return plane_normal; } set { plane_normal = value; } }
-        public float distance { get { return plane_distance; } set { plane_distance = value; } }
 
         public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(plane_normal, point) + plane_distance; }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "(normal:{0}, distance:{1:F2})", plane_normal, plane_distance);
-        }
     }
 
     /// <summary>An axis-aligned box.</summary>
@@ -462,7 +387,6 @@ namespace UnityEngine
         }
 
         public Vector3 center { get { return box_center; } set { box_center = value; } }
-        public Vector3 size { get { return box_extents * 2f; } set { box_extents = value * 0.5f; } }
         public Vector3 extents { get { return box_extents; } set { box_extents = value; } }
         public Vector3 min { get { return box_center - box_extents; } }
         public Vector3 max { get { return box_center + box_extents; } }
@@ -473,32 +397,13 @@ namespace UnityEngine
             box_center = (lo + hi) * 0.5f;
             box_extents = (hi - lo) * 0.5f;
         }
-
-        public override string ToString()
-        {
-            return "Center: " + box_center + ", Extents: " + box_extents;
-        }
     }
 
     public struct Ray
     {
-        private Vector3 ray_origin;
-        private Vector3 ray_direction;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
-            ray_origin = origin;
-            ray_direction = direction.normalized;
-        }
-
-        public Vector3 origin { get { return ray_origin; } set { ray_origin = value; } }
-        public Vector3 direction { get { return ray_direction; } set { ray_direction = value.normalized; } }
-
-        public Vector3 GetPoint(float distance) { return ray_origin + ray_direction * distance; }
-
-        public override string ToString()
-        {
-            return "Origin: " + ray_origin + ", Dir: " + ray_direction;
+            // Nothing reads a ray back, so the stand-in keeps neither value.
         }
     }
 }

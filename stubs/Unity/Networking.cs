@@ -13,23 +13,12 @@ using UnityEngine.Networking;
 
 namespace UnityEngine.Networking
 {
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         internal byte[] received;
 
-        public byte[] data { get { return received; } }
-
-        public string text
-        {
-            get { return received == null ? null : Encoding.UTF8.GetString(received); }
-        }
-
         public bool isDone { get; internal set; }
-
-        public void Dispose() { }
     }
-
-    public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
     /// <summary>Receives an image; texture is a Texture2D read from the bytes, or null when they are no PNG or JPEG.</summary>
     public sealed class DownloadHandlerTexture : DownloadHandler
@@ -50,16 +39,12 @@ namespace UnityEngine.Networking
         }
     }
 
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         internal static readonly HttpClient http = new HttpClient();
 
-        private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         private UnityWebRequestAsyncOperation operation;
         internal byte[] body;
         internal string body_content_type;
@@ -69,24 +54,14 @@ namespace UnityEngine.Networking
         public string url { get; set; }
         public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public long responseCode { get; private set; }
-        public string error { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
-        public bool isDone { get { return operation != null && operation.isDone; } }
-
-        public static UnityWebRequest Get(string uri)
-        {
-            return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
-        }
-
-        public void SetRequestHeader(string name, string value) { headers[name] = value; }
 
         /// <summary>Starts the request; await the result or yield it from a coroutine.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; create a new one.");
-            operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            operation = new UnityWebRequestAsyncOperation();
             Task.Run(Transfer);
             return operation;
         }
@@ -95,19 +70,13 @@ namespace UnityEngine.Networking
         {
             try
             {
-                (long code, byte[] content) = await Fetch(url, method, body, body_content_type, headers);
-                responseCode = code;
-                if (code >= 400)
-                {
-                    isHttpError = true;
-                    error = "HTTP/1.1 " + code + " " + ReasonPhrase(code);
-                }
+                (long code, byte[] content) = await Fetch(url, method, body, body_content_type);
+                if (code >= 400) isHttpError = true;
                 if (downloadHandler != null) downloadHandler.received = content;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 isNetworkError = true;
-                error = e is FileNotFoundException || e is DirectoryNotFoundException ? "Cannot find the file" : "Cannot connect to destination host";
             }
             if (downloadHandler != null) downloadHandler.isDone = true;
             operation.Finish();
@@ -120,7 +89,7 @@ namespace UnityEngine.Networking
 
         // One request, off the main thread: a file:// URL is read from disk (code 200), anything
         // else goes over HTTP.
-        internal static async Task<(long, byte[])> Fetch(string url, string method, byte[] body, string content_type, Dictionary<string, string> headers)
+        internal static async Task<(long, byte[])> Fetch(string url, string method, byte[] body, string content_type)
         {
             Uri uri = new Uri(url);
             if (uri.IsFile)
@@ -134,17 +103,10 @@ namespace UnityEngine.Networking
                     if (content_type != null)
                         request.Content.Headers.TryAddWithoutValidation("Content-Type", content_type);
                 }
-                foreach (KeyValuePair<string, string> header in headers)
-                {
-                    if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value) && request.Content != null)
-                        request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                }
                 using (HttpResponseMessage response = await http.SendAsync(request))
                     return ((long)response.StatusCode, await response.Content.ReadAsByteArrayAsync());
             }
         }
-
-        public void Dispose() { }
     }
 
     public static class UnityWebRequestTexture
@@ -176,7 +138,7 @@ namespace UnityEngine
     }
 
     /// <summary>The older web request: starts at construction (GET, or POST with a form); yield it to wait.</summary>
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         private readonly AsyncOperation operation = new AsyncOperation();
         private byte[] received;
@@ -195,7 +157,7 @@ namespace UnityEngine
         {
             try
             {
-                (long code, byte[] content) = await UnityWebRequest.Fetch(url, method, body, content_type, new Dictionary<string, string>());
+                (long code, byte[] content) = await UnityWebRequest.Fetch(url, method, body, content_type);
                 received = content;
                 if (code >= 400) error = code + " " + UnityWebRequest.ReasonPhrase(code);
             }
@@ -207,13 +169,9 @@ namespace UnityEngine
         }
 
         public string url { get; private set; }
-        public bool isDone { get { return operation.isDone; } }
         public override bool keepWaiting { get { return !operation.isDone; } }
         /// <summary>Null unless the request failed.</summary>
         public string error { get; private set; }
-        public byte[] bytes { get { return received ?? new byte[0]; } }
         public string text { get { return received == null ? "" : Encoding.UTF8.GetString(received); } }
-
-        public void Dispose() { }
     }
 }

@@ -91,12 +91,7 @@ namespace UnityEngine
 
     public enum PrimitiveType
     {
-        Sphere,
-        Capsule,
-        Cylinder,
-        Cube,
-        Plane,
-        Quad
+        Plane
     }
 
     public sealed class GameObject : Object
@@ -106,15 +101,7 @@ namespace UnityEngine
         internal bool active_self = true;
         private string tag_value = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, false) { }
-
-        public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)))
-        {
-            foreach (Type type in components)
-                AddComponent(type);
-        }
 
         internal GameObject(string name, bool rect_transform)
         {
@@ -306,20 +293,6 @@ namespace UnityEngine
             return SceneRegistry.objects.Where(g => !g.is_destroyed && g.tag_value == tag && g.IsActiveInHierarchy).ToArray();
         }
 
-        /// <summary>The first active object with this name, or a path "a/b/c" from such an object.</summary>
-        public static GameObject Find(string name)
-        {
-            string[] parts = name.Trim('/').Split('/');
-            foreach (GameObject go in SceneRegistry.objects.ToArray())
-            {
-                if (go.is_destroyed || go.name != parts[0] || !go.IsActiveInHierarchy) continue;
-                if (parts.Length == 1) return go;
-                Transform found = go.transform_component.Find(string.Join("/", parts.Skip(1)));
-                if (found != null && found.owner.IsActiveInHierarchy) return found.owner;
-            }
-            return null;
-        }
-
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             GameObject go = new GameObject(type.ToString());
@@ -355,10 +328,7 @@ namespace UnityEngine
             set { if (ReferenceEquals(owner, null)) base.name = value; else owner.name = value; }
         }
 
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>(bool includeInactive = false) { return gameObject.GetComponentInParent<T>(includeInactive); }
     }
@@ -378,11 +348,6 @@ namespace UnityEngine
                     behaviour.RefreshLifecycle();
             }
         }
-
-        public bool isActiveAndEnabled
-        {
-            get { return enabled_flag && !ReferenceEquals(owner, null) && !is_destroyed && owner.IsActiveInHierarchy; }
-        }
     }
 
     /// <summary>
@@ -395,8 +360,8 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         private static readonly List<Object> pending_destroy = new List<Object>();
 
-        // Runs a change to activity or parenting and then the Awake/OnEnable/OnDisable calls of
-        // every object below root whose activeInHierarchy changed.
+        // Runs a change to activity or parenting and then the Awake/OnEnable calls of every
+        // object below root whose activeInHierarchy changed.
         internal static void ChangeHierarchy(GameObject root, Action change)
         {
             List<GameObject> subtree = root.SelfAndDescendants().ToList();
@@ -456,8 +421,6 @@ namespace UnityEngine
         private static void DestroyComponent(Component component)
         {
             if (component.is_destroyed) return;
-            if (component is MonoBehaviour behaviour)
-                behaviour.OnDestroyed();
             component.is_destroyed = true;
             component.owner?.components.Remove(component);
         }
@@ -480,9 +443,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -491,8 +451,6 @@ namespace UnityEngine
         public Type m_Type2;
 
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
 
         internal IEnumerable<Type> Types()
         {

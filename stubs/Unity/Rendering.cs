@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's rendering side (Screen, Camera, frustum tests, textures,
 // materials, renderers, colliders), for local runs and tests. Nothing is drawn; the geometry is
-// computed with the engine's formulas and textures keep the image bytes they were given.
+// computed with the engine's formulas and textures read their size from their image bytes.
 using System;
 using System.Linq;
 
@@ -19,7 +19,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A perspective camera looking along its transform's forward (+Z), with a vertical field of
+    /// A perspective camera looking along its transform's +Z axis, with a vertical field of
     /// view; screen coordinates run from (0, 0) bottom-left to (Screen.width, Screen.height).
     /// </summary>
     public sealed class Camera : Behaviour
@@ -102,13 +102,8 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        ARGB4444 = 2,
         RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5,
-        RGB565 = 7,
-        BGRA32 = 14
+        RGBA32 = 4
     }
 
     public class Texture : Object
@@ -118,13 +113,12 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A texture of width x height pixels. LoadImage keeps the encoded bytes and takes the size
-    /// from the PNG or JPEG header; SetPixel and GetPixel work on a pixel buffer.
+    /// A texture of width x height pixels. LoadImage takes the size from the PNG or JPEG header;
+    /// SetPixel and GetPixel work on a pixel buffer.
     /// </summary>
     public class Texture2D : Texture
     {
         private Color[] pixels;
-        private byte[] encoded;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
@@ -136,9 +130,6 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-
-        /// <summary>The image file's bytes given to LoadImage, or null.</summary>
-        internal byte[] image_bytes { get { return encoded; } }
 
         public bool LoadImage(byte[] data)
         {
@@ -152,7 +143,6 @@ namespace UnityEngine
                 return false;
             width = w;
             height = h;
-            encoded = data;
             pixels = null;
             return true;
         }
@@ -239,8 +229,6 @@ namespace UnityEngine
         private Material shared;
         private bool owns_material;
 
-        public bool enabled { get; set; } = true;
-
         public Material sharedMaterial
         {
             get { return shared; }
@@ -267,8 +255,6 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-
         /// <summary>The world-space box around the collider.</summary>
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }

@@ -52,7 +52,6 @@ namespace TMPro
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
         public int characterCount;
         public int linkCount;
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
@@ -63,7 +62,7 @@ namespace TMPro
 
         internal static TMP_TextInfo Parse(TMP_Text owner, string raw)
         {
-            TMP_TextInfo info = new TMP_TextInfo { textComponent = owner };
+            TMP_TextInfo info = new TMP_TextInfo();
             List<TMP_LinkInfo> links = new List<TMP_LinkInfo>();
             StringBuilder parsed = new StringBuilder();
             int open_link = -1;
@@ -78,13 +77,8 @@ namespace TMPro
                 {
                     Group value = m.Groups[3];
                     string id = value.Value.Trim('"');
-                    int id_start = value.Index + (value.Value.StartsWith("\"") ? 1 : 0);
                     links.Add(new TMP_LinkInfo
                     {
-                        textComponent = owner,
-                        hashCode = id.GetHashCode(),
-                        linkIdFirstCharacterIndex = id_start,
-                        linkIdLength = id.Length,
                         linkTextfirstCharacterIndex = parsed.Length,
                         link_id = id,
                     });
@@ -110,29 +104,21 @@ namespace TMPro
         {
             TMP_LinkInfo link = links[index];
             link.linkTextLength = parsed.Length - link.linkTextfirstCharacterIndex;
-            link.link_text = parsed.ToString(link.linkTextfirstCharacterIndex, link.linkTextLength);
             links[index] = link;
         }
     }
 
     public struct TMP_LinkInfo
     {
-        public TMP_Text textComponent;
-        public int hashCode;
-        /// <summary>Where the link's ID starts in the raw text.</summary>
-        public int linkIdFirstCharacterIndex;
-        public int linkIdLength;
         /// <summary>Where the link's text starts in the text without tags.</summary>
         public int linkTextfirstCharacterIndex;
         public int linkTextLength;
         internal string link_id;
-        internal string link_text;
 
         /// <summary>Index of the link's last character in the text without tags.</summary>
         public int linkTextLastCharacterIndex { get { return linkTextfirstCharacterIndex + linkTextLength - 1; } }
 
         public string GetLinkID() { return link_id ?? ""; }
-        public string GetLinkText() { return link_text ?? ""; }
     }
 
     public static class TMP_TextUtilities

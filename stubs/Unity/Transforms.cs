@@ -177,21 +177,11 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         /// <summary>World scale, ignoring the skew that rotated non-uniform parents would add.</summary>
         public Vector3 lossyScale
         {
             get { return ReferenceEquals(parent_transform, null) ? local_scale : Vector3.Scale(parent_transform.lossyScale, local_scale); }
         }
-
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Vector3 TransformPoint(Vector3 point)
         {
@@ -204,8 +194,6 @@ namespace UnityEngine
             Vector3 in_parent = ReferenceEquals(parent_transform, null) ? point : parent_transform.InverseTransformPoint(point);
             return Divide(Quaternion.Inverse(local_rotation) * (in_parent - local_position), local_scale);
         }
-
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 
         /// <summary>Turns forward toward worldPosition, with up as close to worldUp as possible.</summary>
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)

@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
         WorldSpace
     }
 
@@ -33,17 +32,9 @@ namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour { }
 
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
+    public class BaseEventData { }
 
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-        public Vector2 position { get; set; }
-    }
+    public class PointerEventData : BaseEventData { }
 
     public interface IEventSystemHandler { }
 
@@ -52,17 +43,10 @@ namespace UnityEngine.EventSystems
         void OnPointerClick(PointerEventData eventData);
     }
 
-    /// <summary>The scene's input hub; current is the most recently enabled one.</summary>
+    /// <summary>The scene's input hub; whoever builds the scene sets current.</summary>
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
-
-        protected virtual void OnEnable() { current = this; }
-
-        protected virtual void OnDisable()
-        {
-            if (ReferenceEquals(current, this)) current = null;
-        }
 
         /// <summary>The stand-in draws no UI, so the pointer is never over one of its objects.</summary>
         public bool IsPointerOverGameObject() { return false; }
@@ -75,7 +59,6 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
@@ -83,28 +66,12 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
-
-        public void RemoveAllListeners() { listeners.Clear(); }
-    }
-
-    [Serializable]
-    public class UnityEvent : UnityEventBase
-    {
-        public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-
-        public void Invoke()
-        {
-            foreach (Delegate listener in listeners.ToArray())
-                ((UnityAction)listener)();
-        }
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
 
         public void Invoke(T0 arg0)
         {
@@ -117,7 +84,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { listeners.Remove(call); }
 
         public void Invoke(T0 arg0, T1 arg1)
         {
@@ -167,10 +133,7 @@ namespace UnityEngine.UI
         public Texture texture { get; set; }
     }
 
-    public class Selectable : UIBehaviour
-    {
-        public bool interactable { get; set; } = true;
-    }
+    public class Selectable : UIBehaviour { }
 
     public class InputField : Selectable
     {
@@ -184,10 +147,7 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour
-    {
-        public RectTransform content { get; set; }
-    }
+    public class ScrollRect : UIBehaviour { }
 
     [RequireComponent(typeof(RectTransform))]
     public class AspectRatioFitter : UIBehaviour
