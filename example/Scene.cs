@@ -87,7 +87,7 @@ namespace Example
             RestAPI rest_api = Root("RestAPI").AddComponent<RestAPI>();
             UserObjects.User user = Root("User").AddComponent<UserObjects.User>();
             WVSocial social = Root("WVSocial").AddComponent<WVSocial>();
-            GPS gps = Root("GPS").AddComponent<GPS>();
+            Root("GPS").AddComponent<GPS>();
             ARCamera ar_camera = Root("ARCamera").AddComponent<ARCamera>();
             Map map = Root("Map").AddComponent<Map>();
             AddMedia add_media = Root("AddMedia").AddComponent<AddMedia>();
@@ -123,7 +123,6 @@ namespace Example
             Canvas world_canvas = Root("WorldCanvas").AddComponent<Canvas>();
             world_canvas.renderMode = RenderMode.WorldSpace;
             world_canvas.worldCamera = ar_camera_cam;
-            EventSystem.current = canvas_object.AddComponent<EventSystem>();
 
             GameObject main_view = Child(canvas_object, "MainView");
             List<GameObject> windows = new List<GameObject>();
@@ -166,14 +165,12 @@ namespace Example
             create_post_windows.Add(content_view_image);
             create_post_windows.Add(content_view_video);
             RawImage create_post_user_pic = Child<RawImage>(create_post_view, "UserProfilePic");
-            TMP_Text create_post_user_name = Child<TextMeshProUGUI>(create_post_view, "UserNameText");
 
             // Templates, kept under an inactive holder as prefabs are kept out of the scene.
             GameObject templates = Root("Templates");
             GameObject post_template = BuildPostTemplate(templates, ar_camera_cam);
             GameObject comment_template = BuildCommentTemplate(templates);
             GameObject follower_template = AddAuthor(Child<FollowerObject>(templates, "FollowerRow")).gameObject;
-            GameObject like_template = BuildLikeTemplate(templates);
             GameObject feed_template = BuildFeedTemplate(templates);
 
             // The inspector's values.
@@ -194,7 +191,6 @@ namespace Example
             navigation.BottomMenu = bottom_menu;
             navigation.CreatePostView = create_post_view;
             navigation.CreatePostViewNavigationWindows = create_post_windows;
-            navigation.MainView = main_view;
             navigation.MainViewNavigationWindows = windows;
             navigation.eulawebviewToggle = Child(eula_view, "EULAToggle");
             navigation.eulawebviewnext = Child(eula_view, "EULANext");
@@ -209,7 +205,6 @@ namespace Example
             post_create.DescriptionInput = description_input;
             post_create.ContentTextInput = content_text_input;
             post_create.CreatePostUserProfilePicContainer = create_post_user_pic.gameObject;
-            post_create.CreatePostUserNameText = create_post_user_name.gameObject;
             post_create.CreatePostPicContainer = create_post_pic.gameObject;
             post_create.CreatePostVideoContainer = create_post_video.gameObject;
             post_create.focused_posts = new List<PostObject>();
@@ -228,7 +223,6 @@ namespace Example
             user.MeProfilePicContainer = Child<RawImage>(me_view, "ProfilePic").gameObject;
 
             social.CommentTemplateObject = comment_template;
-            social.LikeTemplateObject = like_template;
             social.FollowerTemplateObject = follower_template;
             social.PostTemplateObject = post_template;
             social.FeedTemplateObject = feed_template;
@@ -242,8 +236,6 @@ namespace Example
             social.UserPostsContainerContentRect = ScrollContent(social.UserPostsContainer);
             social.UserFeedContainer = Child(windows[10], "FeedContainer");
             social.UserFeedContainerContentRect = ScrollContent(social.UserFeedContainer);
-
-            gps.WorldContainer = world_container;
 
             ar_camera.cameraContainer = camera_container;
             ar_camera.background_camera = background_camera.gameObject;
@@ -286,7 +278,6 @@ namespace Example
             map.zoom_scale_20 = zoom_scales[8];
             map.zoom_scale_21 = zoom_scales[9];
 
-            purchases.SubscriptionSelectView = subscription_view;
             purchases.AppleDisclaimerText = Child(subscription_view, "AppleDisclaimerText", false);
             purchases.GoogleDisclaimerText = Child(subscription_view, "GoogleDisclaimerText", false);
             IAPButton purchase_button = Child<IAPButton>(subscription_view, "PurchaseButton");
@@ -298,8 +289,6 @@ namespace Example
             gps_debug_text.Latitude = Child<Text>(gps_texts, "Latitude");
             gps_debug_text.Longitude = Child<Text>(gps_texts, "Longitude");
             gps_debug_text.Altitude = Child<Text>(gps_texts, "Altitude");
-            gps_debug_text.MediaFiles = Child<Text>(gps_texts, "MediaFiles");
-            gps_debug_text.VideoFiles = Child<Text>(gps_texts, "VideoFiles");
 
             foreach (GameObject root in roots)
             {
@@ -330,8 +319,6 @@ namespace Example
 
             post.PostRayBlocker = Child<GraphicRaycaster>(post_object, "PostRayBlocker").gameObject;
             post.detect_view_obj_collider = collider;
-            post.ProfilePicContainer = post.follower_profile_pic.gameObject;
-            post.UserNameText = post.FollowerUserUserNameText.gameObject;
             post.TitleObject = Child<TextMeshProUGUI>(post_object, "Title");
 
             post.LikeButton = Button(post_object, "LikeButton").gameObject;
@@ -365,25 +352,21 @@ namespace Example
 
             GameObject video_view = Child(post_object, "ContentViewVideo", false);
             post.VideoContentObjectContainer = video_view;
-            post.ContentVideoObjectContainer = video_view;
             post.ContentVideoObject = Child<VideoPlayer>(video_view, "Video");
             post.VideoContentVideoObject = post.ContentVideoObject.gameObject;
             post.VideoDescriptionObject = Child<TextMeshProUGUI>(video_view, "Description");
 
             GameObject comments_view = Child(post_object, "CommentsView", false);
             post.CommentsContainer = Child(comments_view, "CommentsContainer");
-            post.CommentsScrollRect = comments_view.AddComponent<ScrollRect>();
             SetPrivate(post, "CommentsContainerContentRect", ScrollContent(post.CommentsContainer));
             post.CommentTextInputField = Child<InputField>(comments_view, "CommentInput");
 
             GameObject likes_view = Child(post_object, "LikesView", false);
             post.LikesContainer = Child(likes_view, "LikesContainer");
-            post.LikesScrollRect = likes_view.AddComponent<ScrollRect>();
             SetPrivate(post, "LikesContainerContentRect", ScrollContent(post.LikesContainer));
 
             GameObject followers_view = Child(post_object, "FollowersView", false);
             post.FollowersContainer = Child(followers_view, "FollowersContainer");
-            post.FollowersScrollRect = followers_view.AddComponent<ScrollRect>();
             SetPrivate(post, "FollowersContainerContentRect", ScrollContent(post.FollowersContainer));
 
             post.NavigationWindows = new List<GameObject>() {
@@ -413,33 +396,11 @@ namespace Example
             GameObject row = Child(templates, "CommentRow");
             CommentObject comment = row.AddComponent<CommentObject>();
             AddAuthor(comment);
-            comment.comment_object = row;
-            comment.comment_profile_pic = comment.follower_profile_pic;
-            comment.UserFollowersText = comment.FollowerUserFollowersText;
             comment.CommentObjectText = Child<TextMeshProUGUI>(row, "CommentText");
             comment.ReplyToCommentButton = Button(row, "ReplyButton").gameObject;
             comment.LikeCommentButton = Button(row, "LikeCommentButton").gameObject;
-            comment.CommentLikesButton = Button(row, "CommentLikesButton").gameObject;
-            comment.CommentLikesText = Child<Text>(comment.CommentLikesButton, "Text");
             comment.BlockCommentButton = Button(row, "BlockCommentButton").gameObject;
-            comment.UnBlockCommentButton = Button(row, "UnBlockCommentButton", false).gameObject;
             comment.FlagCommentButton = Button(row, "FlagCommentButton").gameObject;
-            comment.UnFlagCommentButton = Button(row, "UnFlagCommentButton", false).gameObject;
-            return row;
-        }
-
-        private static GameObject BuildLikeTemplate(GameObject templates)
-        {
-            GameObject row = Child(templates, "LikeRow");
-            LikedByObject like = row.AddComponent<LikedByObject>();
-            like.like_object = row;
-            like.like_profile_pic = Child<RawImage>(row, "ProfilePic");
-            like.LikeUserUserNameText = Child<TextMeshProUGUI>(row, "UserName");
-            like.LikeUserFollowersText = Child<TextMeshProUGUI>(row, "UserFollowers");
-            like.LikeBackGroundImage = row.AddComponent<RawImage>();
-            like.FollowUserButton = Button(row, "FollowUserButton").gameObject;
-            like.BlockUserButton = Button(row, "BlockUserButton").gameObject;
-            like.FlagUserButton = Button(row, "FlagUserButton").gameObject;
             return row;
         }
 

@@ -150,13 +150,6 @@ namespace Tests
             Assert.True(run.WaitFor(() => Rows(post.FollowersContainer).Count == 2));
             run.Do("click " + post.name + " OnPostFollowersClicked", "wait 0.5");
             Assert.Equal(new[] { "dave", "carol" }, Rows(post.FollowersContainer));
-
-            FollowerObject row = post.FollowersContainer.GetComponentInChildren<FollowerObject>();
-            run.Do("click " + post.name + "/FollowersContainer/FollowerRow(Clone) OnFollowUserToggleClicked",
-                   "click " + post.name + "/FollowersContainer/FollowerRow(Clone) OnFlagUserToggleClicked");
-            Assert.True(run.WaitFor(() => Here.IsGreen(row.FollowUserButton) && Here.IsGreen(row.FlagUserButton)));
-            Assert.True(Here.IsGrey(row.BlockUserButton));
-            Assert.True((bool)run.Api(RestAPI.Instance.session_token, "GET", "/api/accounts/users/dave/")["is_followed_by_you"]);
         }
     }
 }

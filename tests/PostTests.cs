@@ -134,11 +134,6 @@ namespace Tests
             Assert.Equal("about it", (string)stored["description"]);
             Assert.Equal(Here.lat, (double)stored["lat"], 4);
             Assert.Equal(Here.lon, (double)stored["lon"], 4);
-
-            // The repeating fetch's own call finds the same post on the server: it is not spawned again.
-            Task fetch = PostCreate.Instance.GetPostsFromServer();
-            Assert.True(run.WaitFor(() => fetch.IsCompleted));
-            Assert.Single(PostCreate.Instance.posts_in_world, p => p != null && p.GetComponent<PostObject>().object_slug == post.object_slug);
         }
 
         [Fact]

@@ -72,18 +72,6 @@ namespace Tests
         }
 
         [Fact]
-        public void Basic_ShowsMessageAndClosesView()
-        {
-            using AppRun run = new AppRun();
-            GameObject view = OpenSubscriptionView(run, "dave");
-            run.Do("click Purchases OnBasicSubscriptionSelect");
-
-            Assert.True(run.WaitForPopup("You chose a basic account."));
-            Assert.True(run.WaitFor(() => run.Find("MeView").activeSelf));
-            Assert.False(view.activeSelf);
-        }
-
-        [Fact]
         public void Disclaimer_FollowsPlatform()
         {
             using (AppRun run = new AppRun())

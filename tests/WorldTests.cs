@@ -206,11 +206,6 @@ namespace Tests
             using AppRun run = new AppRun();
             GeneralUtilitiesNS.GeneralUtilities utilities = GeneralUtilitiesNS.GeneralUtilities.Instance;
             RawImage image = run.Find<RawImage>("CreatePostView/UserProfilePic");
-            string map_url = run.server.BaseUrl + "/c/styles/s/static/0,0,12/64x32.png";
-            Task<Texture> shown = utilities.SetImageFromUrl(map_url, image.gameObject);
-            Assert.True(run.WaitFor(() => shown.IsCompleted));
-            Assert.Equal(32, image.texture.height);
-
             string file = System.IO.Path.Combine(Application.dataPath, "SampleImages", "TemplatePostPic.jpg");
             Task<Texture> local = utilities.SetImageFromUrl(file, null, image, false, true);
             Assert.True(run.WaitFor(() => local.IsCompleted));

@@ -16,8 +16,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         internal byte[] received;
-
-        public bool isDone { get; internal set; }
     }
 
     /// <summary>Receives an image; texture is a Texture2D read from the bytes, or null when they are no PNG or JPEG.</summary>
@@ -78,7 +76,6 @@ namespace UnityEngine.Networking
             {
                 isNetworkError = true;
             }
-            if (downloadHandler != null) downloadHandler.isDone = true;
             operation.Finish();
         }
 

@@ -43,7 +43,7 @@ namespace UnityEngine.EventSystems
         void OnPointerClick(PointerEventData eventData);
     }
 
-    /// <summary>The scene's input hub; whoever builds the scene sets current.</summary>
+    /// <summary>The scene's input hub; current is null until one is set.</summary>
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
