@@ -177,11 +177,8 @@ namespace UnityEngine
 
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in require.Types())
-                {
-                    if (GetComponent(required) == null)
-                        AddComponent(required);
-                }
+                if (GetComponent(require.m_Type0) == null)
+                    AddComponent(require.m_Type0);
             }
 
             Component component = (Component)Activator.CreateInstance(type, true);
@@ -447,14 +444,7 @@ namespace UnityEngine
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
 
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-
-        internal IEnumerable<Type> Types()
-        {
-            return new[] { m_Type0, m_Type1, m_Type2 }.Where(t => t != null);
-        }
     }
 }
