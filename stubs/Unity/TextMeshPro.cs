@@ -31,7 +31,7 @@ namespace TMPro
         {
             get
             {
-                if (text_info == null) text_info = TMP_TextInfo.Parse(this, text_value);
+                if (text_info == null) text_info = TMP_TextInfo.Parse(text_value);
                 return text_info;
             }
         }
@@ -55,12 +55,11 @@ namespace TMPro
         public int characterCount;
         public int linkCount;
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
-        internal string parsed_text = "";
 
         // A tag is "<" + optional "/" + a name or "#colour" + optional "=value" + ">".
         private static readonly Regex tag = new Regex("<(/?)([a-zA-Z#][a-zA-Z0-9\\-]*)(?:=(\"[^\"]*\"|[^>]*))?[^>]*>");
 
-        internal static TMP_TextInfo Parse(TMP_Text owner, string raw)
+        internal static TMP_TextInfo Parse(string raw)
         {
             TMP_TextInfo info = new TMP_TextInfo();
             List<TMP_LinkInfo> links = new List<TMP_LinkInfo>();
@@ -93,7 +92,6 @@ namespace TMPro
             parsed.Append(raw, position, raw.Length - position);
             if (open_link >= 0) CloseLink(links, open_link, parsed);
 
-            info.parsed_text = parsed.ToString();
             info.characterCount = parsed.Length;
             info.linkInfo = links.ToArray();
             info.linkCount = links.Count;
