@@ -119,8 +119,9 @@ public class CommentObject : FollowerObject
         }
         else
         {
+            // The cleared target's button turns grey, whichever comment was clicked.
+            WVSocial.Instance.CommentToReplyTo.ReplyToCommentButton.GetComponent<Image>().color = Color.gray;
             WVSocial.Instance.CommentToReplyTo = null;
-            ReplyToCommentButton.GetComponent<Image>().color = Color.gray;
         }
     }
 

@@ -206,12 +206,12 @@ public class Map : MonoBehaviour
 
     private async Task GetTiles(int offset = 10) {
 
-        if (General.Instance.load_map_tiles == false) {
-            return;
-        }
-
         while(General.Instance == null || ARCamera.Instance == null || GPS.Instance == null) {
             await new WaitForSeconds(1);
+        }
+
+        if (General.Instance.load_map_tiles == false) {
+            return;
         }
         
         // prevent multiple loadings of the map

@@ -105,7 +105,11 @@ public partial class PostCreate : MonoBehaviour
             // Clears the shared static slot, so the next media request cannot pick up this file
             // again.
             AddMedia.pending_media_file = null;
-            Instance.pending_media_files.Add(pending_media_file);
+            // Processing that ended without a file adds nothing, so the post can still be sent.
+            if (pending_media_file != null)
+            {
+                Instance.pending_media_files.Add(pending_media_file);
+            }
 
             // A missing "video" key or a null entry throws here and is swallowed, so only the
             // preview is skipped.
@@ -159,7 +163,10 @@ public partial class PostCreate : MonoBehaviour
             }
             var pending_media_file = AddMedia.pending_media_file;
             AddMedia.pending_media_file = null;
-            Instance.pending_media_files.Add(pending_media_file);
+            if (pending_media_file != null)
+            {
+                Instance.pending_media_files.Add(pending_media_file);
+            }
             // A missing "image" key or a null entry throws here and is swallowed, so only the
             // preview is skipped.
             try
@@ -440,6 +447,9 @@ public partial class PostCreate : MonoBehaviour
             }
             catch (Exception ex)
             {
+                // The indicator switched on above is cleared on failure as well.
+                MainNavigation.Instance.SetBusyFalse(false);
+                Debug.LogException(ex);
             }
 
 
@@ -630,7 +640,7 @@ public partial class PostCreate : MonoBehaviour
             postScript.OnContentClicked();
             SetUpPostVideo(post_videos);
             postScript.SetUpPost(
-                view_mode: General.ViewMode.ArMode,
+                view_mode: view_mode,
                 post: post
                 );
             postScript.OnContentClicked();
@@ -803,7 +813,7 @@ public partial class PostCreate : MonoBehaviour
                             counter += 1;
                             var video_player = postScript.VideoContentVideoObject.GetComponent<VideoPlayer>();
                             video_player.url = post_video.video;
-                            LoadPostVideoFromUrl(post_videos[0].video, postScript.VideoContentVideoObject);
+                            LoadPostVideoFromUrl(post_video.video, postScript.VideoContentVideoObject);
 
                         }
                         catch

@@ -755,7 +755,7 @@ public partial class RestAPI : MonoBehaviour
             {
                 request_object.files = new Dictionary<string, Dictionary<string, string>>();
             }
-            request_object.files["post_images"] = new Dictionary<string, string>();
+            request_object.files.TryAdd("post_images", new Dictionary<string, string>());
             count20++;
             // The group is "post_images" and the keys run "post_images01.jpg", "post_images02.jpg"
             // and so on.
@@ -772,7 +772,7 @@ public partial class RestAPI : MonoBehaviour
             {
                 request_object.files = new Dictionary<string, Dictionary<string, string>>();
             }
-            request_object.files["post_videos"] = new Dictionary<string, string>();
+            request_object.files.TryAdd("post_videos", new Dictionary<string, string>());
             count20++;
             request_object.files["post_videos"]["post_videos" + count20.ToString("D2") + Path.GetExtension(video_file)] = video_file;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -45,6 +46,7 @@ public class TextLinkHandler : MonoBehaviour, IPointerClickHandler
         while (!pCanvas)
         {
             await wait;
+            pCanvas = GetComponentInParent<Canvas>();
         }
         // Overlay canvases need a null camera for TMP hit tests, while other render modes use the
         // canvas world camera.
@@ -134,11 +136,13 @@ public class TextLinkHandler : MonoBehaviour, IPointerClickHandler
         var regexLink = new Regex("(ht|f)tp(s?)://([\\w+?\\.\\w+])+([a-zA-Z0-9\\~\\!\\@\\#\\$\\%\\^\\&amp;\\*\\(\\)_\\-\\=\\+\\\\\\/\\?\\.\\:\\;\\'\\,]*)?", RegexOptions.IgnoreCase);
         var links = regexLink.Matches(txt);
 
-        foreach (Match m in links)
+        // From the last match back, so each earlier match still stands where it was found.
+        foreach (Match m in links.Reverse())
         {
             // Each http, https, ftp or ftps match becomes a link tag whose ID is the URL itself,
-            // drawn in blue.
-            txt = txt.Replace(m.Value, "<link=\"" + m.Value + "\"><color=blue>" + m.Value + "</color></link>");
+            // drawn in blue. Only the matched place is wrapped, so a repeated URL, or one that
+            // starts another, is wrapped once at each place.
+            txt = txt.Remove(m.Index, m.Length).Insert(m.Index, "<link=\"" + m.Value + "\"><color=blue>" + m.Value + "</color></link>");
         }
         return txt;
     }

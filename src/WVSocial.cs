@@ -815,11 +815,8 @@ public class WVSocial : MonoBehaviour
                         try
                         {
                             // Keeps the text after the last "/cursor=". For example,
-                            // "a/cursor=xyz" gives "xyz". If there is no marker, LastIndexOf
-                            // returns -1 and the start is 7, so the first 7 characters are
-                            // dropped. A string shorter than 7 characters throws, and that item is
-                            // skipped.
-                            int begin_next_url_index = action.video_url.LastIndexOf("/cursor=") + 8;
+                            // "a/cursor=xyz" gives "xyz". A URL without the marker is kept whole.
+                            int begin_next_url_index = action.video_url.Contains("/cursor=") ? action.video_url.LastIndexOf("/cursor=") + 8 : 0;
                             action.video_url = action.video_url.Substring(begin_next_url_index);
                             // Taking a substring of the full length leaves the string as it is.
                             int end_next_url_index = action.video_url.Length;
@@ -876,7 +873,7 @@ public class WVSocial : MonoBehaviour
                         
                         try
                         {
-                            int begin_next_url_index = action.video_url.LastIndexOf("/cursor=") + 8;
+                            int begin_next_url_index = action.video_url.Contains("/cursor=") ? action.video_url.LastIndexOf("/cursor=") + 8 : 0;
                             action.video_url = action.video_url.Substring(begin_next_url_index);
                             int end_next_url_index = action.video_url.Length;
                             action.video_url = action.video_url.Substring(0, end_next_url_index);

@@ -168,6 +168,16 @@ namespace Tests
             Assert.True(run.WaitFor(() => post.ContentImageObject.texture != null && post.ContentImageObject.texture.width == 37));
             Assert.Equal(21, post.ContentImageObject.texture.height);
             Assert.True(post.ImageContentObjectContainer.activeSelf);
+
+            // Every picked file of a post is uploaded, two images and two videos alike.
+            string clip = Path.Combine(Path.GetTempPath(), "post-test-clip.mp4");
+            File.WriteAllBytes(clip, new byte[] { 0, 0, 0, 24, 0x66, 0x74, 0x79, 0x70, 0x6D, 0x70, 0x34, 0x32 });
+            PostCreate.Instance.pending_media_files.AddRange(new[] { "image", "image", "video", "video" }
+                .Select(kind => new Dictionary<string, string> { { kind, kind == "image" ? Png() : clip } }));
+            run.Do("click MainNavigation OnCreatePostToggleClicked", "type CreatePostView/TitleInput album", "click MainNavigation OnPostItClicked");
+            PostObject album = Here.WaitForOwnPost(run, "album");
+            Assert.Equal(2, album.post_images.Count);
+            Assert.Equal(2, album.post_videos.Count);
         }
 
         [Fact]
@@ -300,9 +310,16 @@ namespace Tests
             using AppRun run = new AppRun();
             string bob = run.OtherUser("bob");
             string slug = (string)run.Api(bob, "POST", "/api/posts/post_create/", new { title = "linked", text = "see https://example.org/x now", post_type = "text", lat = Here.lat + 0.0001, lon = Here.lon, alt = 1.6 })["slug"];
+            string repeated = (string)run.Api(bob, "POST", "/api/posts/post_create/", new { title = "repeated", text = "a https://example.org/x b https://example.org/x/y c https://example.org/x", post_type = "text", lat = Here.lat - 0.0001, lon = Here.lon, alt = 1.6 })["slug"];
             Here.SignIn(run);
             PostObject post = Here.WaitForPost(run, "PostFromServ_" + slug);
             Assert.True(run.WaitFor(() => post.ContentTextObject.text.Contains("<link=\"https://example.org/x\">")));
+
+            // A repeated URL, and one that starts another, each become one link at each place.
+            PostObject other = Here.WaitForPost(run, "PostFromServ_" + repeated);
+            string Link(string url) => "<link=\"" + url + "\"><color=blue>" + url + "</color></link>";
+            Assert.True(run.WaitFor(() => other.ContentTextObject.text.Contains("<link")));
+            Assert.Equal("a " + Link("https://example.org/x") + " b " + Link("https://example.org/x/y") + " c " + Link("https://example.org/x"), other.ContentTextObject.text);
 
             // Character i of the text without tags lies at x in [i, i+1) from the rect's left edge;
             // the pointer goes where the AR camera shows that place.

@@ -85,7 +85,7 @@ namespace GeneralUtilitiesNS
                 }
                 else
                 {
-                    UnityWebRequest www = UnityWebRequestTexture.GetTexture(url);
+                    using UnityWebRequest www = UnityWebRequestTexture.GetTexture(url);
 
                     await www.SendWebRequest();
 

@@ -321,9 +321,9 @@ namespace PostObjects
             mapspace_scale_z = (float)0.025;
 
             // Object Rotation
-            worldspace_rotation_x = ObjRect.localRotation.x;
-            worldspace_rotation_y = ObjRect.localRotation.y;
-            worldspace_rotation_z = ObjRect.localRotation.z;
+            worldspace_rotation_x = ObjRect.localEulerAngles.x;
+            worldspace_rotation_y = ObjRect.localEulerAngles.y;
+            worldspace_rotation_z = ObjRect.localEulerAngles.z;
 
             // Object Size
             worldspace_width = ObjRect.sizeDelta.x;
@@ -834,7 +834,7 @@ namespace PostObjects
 
             await new WaitForSeconds(0.2f);
 
-            while (true)
+            while (this)
             {
                 await new WaitForSeconds(0.2f);
 
@@ -843,10 +843,8 @@ namespace PostObjects
 
                     try
                     {
-                        // Runs once every 0.2 s of waiting but subtracts Time.deltaTime, which is
-                        // a single frame's length. Each poll therefore lowers the timers by one
-                        // frame's duration, not by 0.2.
-                        this.detect_view_object_seen_delay_timer -= Time.deltaTime;
+                        // Runs once every 0.2 s of waiting, so each poll lowers the timers by 0.2.
+                        this.detect_view_object_seen_delay_timer -= 0.2f;
                         // With no collider the test is skipped, so is_seen_by_camera keeps its
                         // last value, false by default. Comments, likes, followers and autoplay
                         // then stay idle for this post.
@@ -860,7 +858,7 @@ namespace PostObjects
                             if (GeometryUtility.TestPlanesAABB(this.detect_view_camera_planes, this.detect_view_obj_collider.bounds))//test if visible to camera)
                             {
                                 this.is_seen_by_camera = true;
-                                this.detect_view_object_viewtime_min -= Time.deltaTime;
+                                this.detect_view_object_viewtime_min -= 0.2f;
                                 if (this.detect_view_object_viewtime_min <= 0 &&
                                     this.detect_view_object_seen_delay_timer <= 0)
                                 {
@@ -895,7 +893,7 @@ namespace PostObjects
             
             string NextCommentsUrl;
 
-            while (true)
+            while (this)
             {
                 await new WaitForSeconds(0.2f);
 
@@ -970,7 +968,7 @@ namespace PostObjects
 
             string NextLikesUrl;
 
-            while (true)
+            while (this)
             {
                 await new WaitForSeconds(0.2f);
 
@@ -1032,7 +1030,7 @@ namespace PostObjects
 
             string NextFollowersUrl;
 
-            while (true)
+            while (this)
             {
                 await new WaitForSeconds(0.2f);
 
@@ -1274,7 +1272,7 @@ namespace PostObjects
         {
             try
             {
-                while (true)
+                while (this)
                 {
                     await new WaitForSeconds(.25f);
 
@@ -1288,9 +1286,9 @@ namespace PostObjects
 
                                 if (is_seen_by_camera)
                                 {
-                                    // The check is <=, so a new video may still start when the
-                                    // count already equals max_active_videos.
-                                    if (PostCreate.Instance.active_videos_count <= PostCreate.Instance.max_active_videos)
+                                    // No new video starts once the count reaches
+                                    // max_active_videos.
+                                    if (PostCreate.Instance.active_videos_count < PostCreate.Instance.max_active_videos)
                                     {
                                         // A pause or stop by the user keeps autoplay off for this
                                         // post. Only a later non-user pause or stop clears the

@@ -39,7 +39,7 @@ namespace UnityEngine.Networking
 
     public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         internal static readonly HttpClient http = new HttpClient();
 
@@ -62,6 +62,12 @@ namespace UnityEngine.Networking
             operation = new UnityWebRequestAsyncOperation();
             Task.Run(Transfer);
             return operation;
+        }
+
+        /// <summary>Lets go of the received bytes; a texture already read from them stays.</summary>
+        public void Dispose()
+        {
+            if (downloadHandler != null) downloadHandler.received = null;
         }
 
         private async Task Transfer()
