@@ -83,6 +83,16 @@ namespace Tests
             return path;
         }
 
+        /// <summary>
+        /// The start of an MP4 file (its ftyp box), as a picked video.
+        /// </summary>
+        private static string Clip()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "post-test-clip.mp4");
+            File.WriteAllBytes(path, new byte[] { 0, 0, 0, 24, 0x66, 0x74, 0x79, 0x70, 0x6D, 0x70, 0x34, 0x32 });
+            return path;
+        }
+
         private static JToken Stored(AppRun run, string slug)
         {
             return run.Api(RestAPI.Instance.session_token, "GET", "/api/posts/post/post_" + slug + "/");
@@ -170,8 +180,7 @@ namespace Tests
             Assert.True(post.ImageContentObjectContainer.activeSelf);
 
             // Every picked file of a post is uploaded, two images and two videos alike.
-            string clip = Path.Combine(Path.GetTempPath(), "post-test-clip.mp4");
-            File.WriteAllBytes(clip, new byte[] { 0, 0, 0, 24, 0x66, 0x74, 0x79, 0x70, 0x6D, 0x70, 0x34, 0x32 });
+            string clip = Clip();
             PostCreate.Instance.pending_media_files.AddRange(new[] { "image", "image", "video", "video" }
                 .Select(kind => new Dictionary<string, string> { { kind, kind == "image" ? Png() : clip } }));
             run.Do("click MainNavigation OnCreatePostToggleClicked", "type CreatePostView/TitleInput album", "click MainNavigation OnPostItClicked");
@@ -200,8 +209,7 @@ namespace Tests
         public void VideoPost_FromGallery_UploadedShownAndPlayedPausedStopped()
         {
             using AppRun run = new AppRun();
-            string clip = Path.Combine(Path.GetTempPath(), "post-test-clip.mp4");
-            File.WriteAllBytes(clip, new byte[] { 0, 0, 0, 24, 0x66, 0x74, 0x79, 0x70, 0x6D, 0x70, 0x34, 0x32 });
+            string clip = Clip();
             Here.SignIn(run);
             run.Do("click MainNavigation OnCreatePostToggleClicked", "click MainNavigation OnVideoPostClicked",
                    "media " + clip, "click AddMedia OnVideoFromGalleryClicked");
