@@ -58,6 +58,22 @@ namespace Tests
             return Host.RunUntil(condition, seconds);
         }
 
+        /// <summary>
+        /// Holds a list's content at y, as a finger on the scroll view does, until condition holds,
+        /// then lets it go back to the top. The scene's ScrollContentObjectFix puts the content back
+        /// at the top in the list's first three seconds; a held finger outlasts that.
+        /// </summary>
+        public bool Drag(RectTransform content, float y, Func<bool> condition)
+        {
+            bool met = WaitFor(() =>
+            {
+                content.localPosition = new Vector3(0f, y, 0f);
+                return condition();
+            });
+            content.localPosition = Vector3.zero;
+            return met;
+        }
+
         public GameObject Find(string path)
         {
             return commands.Find(path);

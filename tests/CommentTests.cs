@@ -34,14 +34,6 @@ namespace Tests
             return names;
         }
 
-        /// <summary>
-        /// Drags the list's content to y, as the scroll view would.
-        /// </summary>
-        private static void Scroll(GameObject container, float y)
-        {
-            container.GetComponent<RectTransform>().localPosition = new Vector3(0f, y, 0f);
-        }
-
         [Fact]
         public void Comments_NewestFirst_PagedRefreshedAddedAndReplied()
         {
@@ -60,16 +52,13 @@ namespace Tests
             Assert.Equal(Enumerable.Range(3, 10).Reverse().Select(i => "c" + i), Shown(post));
 
             // Scrolled past 0.8 of the list, the next page comes below.
-            Scroll(post.CommentsContainer, 0.8f * post.CommentsContainer.GetComponent<RectTransform>().sizeDelta.y);
-            Assert.True(run.WaitFor(() => Shown(post).Count == 12));
+            RectTransform content = post.CommentsContainer.GetComponent<RectTransform>();
+            Assert.True(run.Drag(content, 0.8f * content.sizeDelta.y, () => Shown(post).Count == 12));
             Assert.Equal(new[] { "c2", "c1" }, Shown(post).Skip(10));
-            Scroll(post.CommentsContainer, 0f);
 
             // Pulled down and let go, the list shows what came meanwhile on top.
             Comment(run, run.OtherUser("carol"), slug, "fresh");
-            Scroll(post.CommentsContainer, -20f);
-            Assert.True(run.WaitFor(() => Shown(post).Count == 13));
-            Scroll(post.CommentsContainer, 0f);
+            Assert.True(run.Drag(content, -20f, () => Shown(post).Count == 13));
             Assert.Equal("fresh", Shown(post)[0]);
 
             run.Do("type " + post.name + "/CommentInput mine", "click " + post.name + " OnCreatePostCommentClicked");
@@ -141,9 +130,7 @@ namespace Tests
             run.Do("click " + post.name + " OnPostLikesClicked", "wait 0.5");
             Assert.Equal(new[] { "bob", "dave", "carol" }, Rows(post.LikesContainer));
             run.Api(run.OtherUser("erin"), "POST", "/api/posts/post/post_" + slug + "/create_like/");
-            Scroll(post.LikesContainer, -20f);
-            Assert.True(run.WaitFor(() => Rows(post.LikesContainer).Count == 4));
-            Scroll(post.LikesContainer, 0f);
+            Assert.True(run.Drag(post.LikesContainer.GetComponent<RectTransform>(), -20f, () => Rows(post.LikesContainer).Count == 4));
             Assert.Equal(new[] { "erin", "bob", "dave", "carol" }, Rows(post.LikesContainer));
 
             run.Do("click " + post.name + " OnPostFollowersClicked");

@@ -183,15 +183,11 @@ namespace Tests
             }
             run.Do("click MainNavigation " + view);
             Assert.True(run.WaitFor(() => Rows(run, container).Count == 2));
-            run.Find<RectTransform>(container).localPosition = new Vector3(0f, 800f, 0f);
-            Assert.True(run.WaitFor(() => Rows(run, container).Count == 3));
-            run.Find<RectTransform>(container).localPosition = Vector3.zero;
+            Assert.True(run.Drag(run.Find<RectTransform>(container), 800f, () => Rows(run, container).Count == 3));
             add_one_of_each(4);
 
-            run.Find<RectTransform>(container).localPosition = new Vector3(0f, -20f, 0f);
             string added = container == posts || container == feed ? "post4" : "user4";
-            Assert.True(run.WaitFor(() => Rows(run, container).Count == rows_after_pull && Rows(run, container).Any(row => row.Contains(added))));
-            run.Find<RectTransform>(container).localPosition = Vector3.zero;
+            Assert.True(run.Drag(run.Find<RectTransform>(container), -20f, () => Rows(run, container).Count == rows_after_pull && Rows(run, container).Any(row => row.Contains(added))));
         }
 
         [Fact]
