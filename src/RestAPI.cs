@@ -13,7 +13,7 @@ public partial class RestAPI : MonoBehaviour
 {
     /// <summary>
     /// Client for the app's REST server. Each endpoint method builds a RequestObject, sends it
-    /// through _MakeWebRequest4 and updates UI objects on success. Almost all of them swallow
+    /// through _MakeWebRequest and updates UI objects on success. Almost all of them swallow
     /// exceptions and report failure as null or as their default value.
     /// </summary>
     public static RestAPI Instance
@@ -190,7 +190,7 @@ public partial class RestAPI : MonoBehaviour
                 request_method = "POST",
             };
 
-            RequestObject signup_response = await this.MakeWebRequest4<ResponseObject>(signup_req);
+            RequestObject signup_response = await this.MakeWebRequest<ResponseObject>(signup_req);
 
             // A null or empty request_status means no usable response came back.
             if (!string.IsNullOrEmpty(signup_response.request_status) == true)
@@ -245,7 +245,7 @@ public partial class RestAPI : MonoBehaviour
 
             try
             {
-                user_login_response = await this.MakeWebRequest4<UserLoginObject>(user_login_req);
+                user_login_response = await this.MakeWebRequest<UserLoginObject>(user_login_req);
             }
             catch (System.Exception ex)
             {
@@ -325,7 +325,7 @@ public partial class RestAPI : MonoBehaviour
 
             try
             {
-                facebook_response = await this.MakeWebRequest4<FaceBookTokenResponseObject>(facebook_request);
+                facebook_response = await this.MakeWebRequest<FaceBookTokenResponseObject>(facebook_request);
 
                 FaceBookTokenResponseObject facebook_response_obj = new FaceBookTokenResponseObject();
 
@@ -448,7 +448,7 @@ public partial class RestAPI : MonoBehaviour
             }
 
 
-            RequestObject app_activity_confirmation = await this.MakeWebRequest4(app_activity_request);
+            RequestObject app_activity_confirmation = await this.MakeWebRequest(app_activity_request);
         }
         catch (System.Exception ex)
         {
@@ -492,7 +492,7 @@ public partial class RestAPI : MonoBehaviour
             version_check_request.require_auth = false;
 
 
-            RequestObject version_check_confirmation = await this.MakeWebRequest4<VersionCheckObject>(version_check_request);
+            RequestObject version_check_confirmation = await this.MakeWebRequest<VersionCheckObject>(version_check_request);
 
             if (version_check_confirmation.request_status == "SUCCESS")
             {
@@ -532,7 +532,7 @@ public partial class RestAPI : MonoBehaviour
             user_request.url = string.Format(this.base_url + "/api/accounts/users/{0}/", username);
             user_request.request_method = "GET";
             user_request.require_auth = true;
-            RequestObject requested_user = await this.MakeWebRequest4<People.User>(user_request);
+            RequestObject requested_user = await this.MakeWebRequest<People.User>(user_request);
 
             if (requested_user.request_status == "SUCCESS")
             {
@@ -573,7 +573,7 @@ public partial class RestAPI : MonoBehaviour
             notification_page_request.url = string.Format(this.base_url + "/api/accounts/users/{0}/get_notification_page/", username);
             notification_page_request.request_method = "GET";
             notification_page_request.require_auth = true;
-            RequestObject notification_page = await this.MakeWebRequest4<UserNotificationPageObject>(notification_page_request);
+            RequestObject notification_page = await this.MakeWebRequest<UserNotificationPageObject>(notification_page_request);
 
             if (notification_page.request_status == "SUCCESS")
             {
@@ -610,7 +610,7 @@ public partial class RestAPI : MonoBehaviour
             registration_request.string_data = subscription_object_json;
             registration_request.require_auth = true;
 
-            RequestObject registration_response = await this.MakeWebRequest4(registration_request);
+            RequestObject registration_response = await this.MakeWebRequest(registration_request);
         }
         catch (System.Exception ex)
         {
@@ -637,7 +637,7 @@ public partial class RestAPI : MonoBehaviour
             RestAPI.ExtractPostImagesToRequestObject(post_object, post_object_req);
             RestAPI.ExtractPostVideosToRequestObject(post_object, post_object_req);
 
-            RequestObject post_confirmation = await this.MakeWebRequest4<PostObjectData>(post_object_req);
+            RequestObject post_confirmation = await this.MakeWebRequest<PostObjectData>(post_object_req);
 
             if (post_confirmation.request_status == "SUCCESS")
             {
@@ -661,7 +661,7 @@ public partial class RestAPI : MonoBehaviour
             post_object_req.string_data = string.Empty;
             post_object_req.require_auth = true;
 
-            RequestObject post_delete_confirmation = await this.MakeWebRequest4(post_object_req);
+            RequestObject post_delete_confirmation = await this.MakeWebRequest(post_object_req);
 
             if (post_delete_confirmation.request_status == "SUCCESS")
             {
@@ -706,7 +706,7 @@ public partial class RestAPI : MonoBehaviour
             RestAPI.ExtractImagesToRequestObject(image_paths, user_pic_req);
 
 
-            RequestObject user_response = await this.MakeWebRequest4<People.User>(user_pic_req);
+            RequestObject user_response = await this.MakeWebRequest<People.User>(user_pic_req);
 
             if (user_response.request_status == "SUCCESS")
             {
@@ -732,7 +732,7 @@ public partial class RestAPI : MonoBehaviour
     /// </summary>
     private static void ExtractImagesToRequestObject(List<string> image_files, RequestObject request_object)
     {
-        int count20 = 0;
+        int image_count = 0;
         foreach (var image_file in image_files)
         {
             if (request_object.files == null)
@@ -740,15 +740,15 @@ public partial class RestAPI : MonoBehaviour
                 request_object.files = new Dictionary<string, Dictionary<string, string>>();
             }
             request_object.files["userimage"] = new Dictionary<string, string>();
-            count20++;
+            image_count++;
             // D2 pads to at least two digits: 9 gives "09" and 100 gives "100".
-            request_object.files["userimage"]["images" + count20.ToString("D2") + Path.GetExtension(image_file)] = image_file;
+            request_object.files["userimage"]["images" + image_count.ToString("D2") + Path.GetExtension(image_file)] = image_file;
         }
     }
 
     private static void ExtractPostImagesToRequestObject(PostObjectData post_object, RequestObject request_object)
     {
-        int count20 = 0;
+        int image_count = 0;
         foreach (var image_file in post_object.image_files)
         {
             if (request_object.files == null)
@@ -756,16 +756,16 @@ public partial class RestAPI : MonoBehaviour
                 request_object.files = new Dictionary<string, Dictionary<string, string>>();
             }
             request_object.files.TryAdd("post_images", new Dictionary<string, string>());
-            count20++;
+            image_count++;
             // The group is "post_images" and the keys run "post_images01.jpg", "post_images02.jpg"
             // and so on.
-            request_object.files["post_images"]["post_images" + count20.ToString("D2") + Path.GetExtension(image_file)] = image_file;
+            request_object.files["post_images"]["post_images" + image_count.ToString("D2") + Path.GetExtension(image_file)] = image_file;
         }
     }
 
     private static void ExtractPostVideosToRequestObject(PostObjectData post_object, RequestObject request_object)
     {
-        int count20 = 0;
+        int video_count = 0;
         foreach (var video_file in post_object.video_files)
         {
             if (request_object.files == null)
@@ -773,13 +773,13 @@ public partial class RestAPI : MonoBehaviour
                 request_object.files = new Dictionary<string, Dictionary<string, string>>();
             }
             request_object.files.TryAdd("post_videos", new Dictionary<string, string>());
-            count20++;
-            request_object.files["post_videos"]["post_videos" + count20.ToString("D2") + Path.GetExtension(video_file)] = video_file;
+            video_count++;
+            request_object.files["post_videos"]["post_videos" + video_count.ToString("D2") + Path.GetExtension(video_file)] = video_file;
         }
 
         // The notice shows only when at least one video path was listed. A failing popup must not
         // stop the upload, so its errors are swallowed.
-        if (count20 > 0)
+        if (video_count > 0)
         {
             try
             {
@@ -837,7 +837,7 @@ public partial class RestAPI : MonoBehaviour
 
             post_request.require_auth = true;
 
-            RequestObject posts = await this.MakeWebRequest4<PostListSearchData>(post_request);
+            RequestObject posts = await this.MakeWebRequest<PostListSearchData>(post_request);
 
 
             if (posts.request_status == "SUCCESS")
@@ -890,7 +890,7 @@ public partial class RestAPI : MonoBehaviour
             post_comment_request.string_data = comment_object_json;
             post_comment_request.require_auth = true;
 
-            RequestObject post_comment_confirmation = await this.MakeWebRequest4(post_comment_request);
+            RequestObject post_comment_confirmation = await this.MakeWebRequest(post_comment_request);
 
             if (post_comment_confirmation.request_status == "SUCCESS")
             {
@@ -919,7 +919,7 @@ public partial class RestAPI : MonoBehaviour
             post_like_request.string_data = string.Empty;
             post_like_request.require_auth = true;
 
-            RequestObject post_like_confirmation = await this.MakeWebRequest4(post_like_request);
+            RequestObject post_like_confirmation = await this.MakeWebRequest(post_like_request);
 
             if (post_like_confirmation.request_status == "SUCCESS")
             {
@@ -945,7 +945,7 @@ public partial class RestAPI : MonoBehaviour
             post_follow_request.string_data = string.Empty;
             post_follow_request.require_auth = true;
 
-            RequestObject post_follow_confirmation = await this.MakeWebRequest4(post_follow_request);
+            RequestObject post_follow_confirmation = await this.MakeWebRequest(post_follow_request);
 
             if (post_follow_confirmation.request_status == "SUCCESS")
             {
@@ -979,7 +979,7 @@ public partial class RestAPI : MonoBehaviour
             post_follow_request.string_data = string.Empty;
             post_follow_request.require_auth = true;
 
-            RequestObject post_follow_confirmation = await this.MakeWebRequest4(post_follow_request);
+            RequestObject post_follow_confirmation = await this.MakeWebRequest(post_follow_request);
 
             if (post_follow_confirmation.request_status == "SUCCESS")
             {
@@ -1014,7 +1014,7 @@ public partial class RestAPI : MonoBehaviour
             user_follow_request.string_data = string.Empty;
             user_follow_request.require_auth = true;
 
-            RequestObject user_follow_confirmation = await this.MakeWebRequest4(user_follow_request);
+            RequestObject user_follow_confirmation = await this.MakeWebRequest(user_follow_request);
 
             if (user_follow_confirmation.request_status == "SUCCESS")
             {
@@ -1064,7 +1064,7 @@ public partial class RestAPI : MonoBehaviour
             user_follow_request.string_data = string.Empty;
             user_follow_request.require_auth = true;
 
-            RequestObject user_follow_confirmation = await this.MakeWebRequest4(user_follow_request);
+            RequestObject user_follow_confirmation = await this.MakeWebRequest(user_follow_request);
 
             if (user_follow_confirmation.request_status == "SUCCESS")
             {
@@ -1112,7 +1112,7 @@ public partial class RestAPI : MonoBehaviour
             user_block_request.string_data = string.Empty;
             user_block_request.require_auth = true;
 
-            RequestObject user_block_confirmation = await this.MakeWebRequest4(user_block_request);
+            RequestObject user_block_confirmation = await this.MakeWebRequest(user_block_request);
 
             if (user_block_confirmation.request_status == "SUCCESS")
             {
@@ -1160,7 +1160,7 @@ public partial class RestAPI : MonoBehaviour
             user_block_request.string_data = string.Empty;
             user_block_request.require_auth = true;
 
-            RequestObject user_block_confirmation = await this.MakeWebRequest4(user_block_request);
+            RequestObject user_block_confirmation = await this.MakeWebRequest(user_block_request);
 
             if (user_block_confirmation.request_status == "SUCCESS")
             {
@@ -1205,7 +1205,7 @@ public partial class RestAPI : MonoBehaviour
             user_flag_request.string_data = string.Empty;
             user_flag_request.require_auth = true;
 
-            RequestObject user_flag_confirmation = await this.MakeWebRequest4(user_flag_request);
+            RequestObject user_flag_confirmation = await this.MakeWebRequest(user_flag_request);
 
             if (user_flag_confirmation.request_status == "SUCCESS")
             {
@@ -1254,7 +1254,7 @@ public partial class RestAPI : MonoBehaviour
             user_flag_request.string_data = string.Empty;
             user_flag_request.require_auth = true;
 
-            RequestObject user_flag_confirmation = await this.MakeWebRequest4(user_flag_request);
+            RequestObject user_flag_confirmation = await this.MakeWebRequest(user_flag_request);
 
             if (user_flag_confirmation.request_status == "SUCCESS")
             {
@@ -1300,7 +1300,7 @@ public partial class RestAPI : MonoBehaviour
             post_flag_request.string_data = string.Empty;
             post_flag_request.require_auth = true;
 
-            RequestObject post_flag_confirmation = await this.MakeWebRequest4(post_flag_request);
+            RequestObject post_flag_confirmation = await this.MakeWebRequest(post_flag_request);
 
             if (post_flag_confirmation.request_status == "SUCCESS")
             {
@@ -1333,7 +1333,7 @@ public partial class RestAPI : MonoBehaviour
             post_flag_request.string_data = string.Empty;
             post_flag_request.require_auth = true;
 
-            RequestObject post_flag_confirmation = await this.MakeWebRequest4(post_flag_request);
+            RequestObject post_flag_confirmation = await this.MakeWebRequest(post_flag_request);
 
             if (post_flag_confirmation.request_status == "SUCCESS")
             {
@@ -1364,7 +1364,7 @@ public partial class RestAPI : MonoBehaviour
             post_block_request.string_data = string.Empty;
             post_block_request.require_auth = true;
 
-            RequestObject post_block_confirmation = await this.MakeWebRequest4(post_block_request);
+            RequestObject post_block_confirmation = await this.MakeWebRequest(post_block_request);
 
             if (post_block_confirmation.request_status == "SUCCESS")
             {
@@ -1397,7 +1397,7 @@ public partial class RestAPI : MonoBehaviour
             post_block_request.string_data = string.Empty;
             post_block_request.require_auth = true;
 
-            RequestObject post_block_confirmation = await this.MakeWebRequest4(post_block_request);
+            RequestObject post_block_confirmation = await this.MakeWebRequest(post_block_request);
 
             if (post_block_confirmation.request_status == "SUCCESS")
             {
@@ -1426,7 +1426,7 @@ public partial class RestAPI : MonoBehaviour
             comment_block_request.string_data = string.Empty;
             comment_block_request.require_auth = true;
 
-            RequestObject comment_block_confirmation = await this.MakeWebRequest4(comment_block_request);
+            RequestObject comment_block_confirmation = await this.MakeWebRequest(comment_block_request);
 
             if (comment_block_confirmation.request_status == "SUCCESS")
             {
@@ -1459,7 +1459,7 @@ public partial class RestAPI : MonoBehaviour
             comment_block_request.string_data = string.Empty;
             comment_block_request.require_auth = true;
 
-            RequestObject comment_block_confirmation = await this.MakeWebRequest4(comment_block_request);
+            RequestObject comment_block_confirmation = await this.MakeWebRequest(comment_block_request);
 
             if (comment_block_confirmation.request_status == "SUCCESS")
             {
@@ -1488,7 +1488,7 @@ public partial class RestAPI : MonoBehaviour
             comment_flag_request.string_data = string.Empty;
             comment_flag_request.require_auth = true;
 
-            RequestObject comment_flag_confirmation = await this.MakeWebRequest4(comment_flag_request);
+            RequestObject comment_flag_confirmation = await this.MakeWebRequest(comment_flag_request);
 
             if (comment_flag_confirmation.request_status == "SUCCESS")
             {
@@ -1521,7 +1521,7 @@ public partial class RestAPI : MonoBehaviour
             comment_flag_request.string_data = string.Empty;
             comment_flag_request.require_auth = true;
 
-            RequestObject comment_flag_confirmation = await this.MakeWebRequest4(comment_flag_request);
+            RequestObject comment_flag_confirmation = await this.MakeWebRequest(comment_flag_request);
 
             if (comment_flag_confirmation.request_status == "SUCCESS")
             {
@@ -1551,9 +1551,9 @@ public partial class RestAPI : MonoBehaviour
             post_comment_like_request.string_data = string.Empty;
             post_comment_like_request.require_auth = true;
 
-            RequestObject post_like_confirmation = await this.MakeWebRequest4(post_comment_like_request);
+            RequestObject comment_like_confirmation = await this.MakeWebRequest(post_comment_like_request);
 
-            if (post_like_confirmation.request_status == "SUCCESS")
+            if (comment_like_confirmation.request_status == "SUCCESS")
             {
                 // Like the post like, this toggles on any SUCCESS and runs on comment_to_like
                 // itself, not on a Sender.
@@ -1606,7 +1606,7 @@ public partial class RestAPI : MonoBehaviour
             // Reads require auth too, so every page costs a login check first.
             post_comment_request.require_auth = true;
 
-            RequestObject post_comments = await this.MakeWebRequest4<CommentListSearchData>(post_comment_request);
+            RequestObject post_comments = await this.MakeWebRequest<CommentListSearchData>(post_comment_request);
 
             if (post_comments.request_status == "SUCCESS")
             {
@@ -1626,31 +1626,31 @@ public partial class RestAPI : MonoBehaviour
         LikeListSearchData like_list_response_object = default(LikeListSearchData);
         try
         {
-            RequestObject post_comment_request = new RequestObject();
+            RequestObject like_list_request = new RequestObject();
 
             if (next != null)
             {
-                post_comment_request.url = next;
+                like_list_request.url = next;
             }
             else if (previous != null)
             {
-                post_comment_request.url = previous;
+                like_list_request.url = previous;
             }
             else
             {
-                post_comment_request.url = string.Format(this.base_url + "/api/posts/post/post_{0}/likes/?ordering=-date", post_object.object_slug);
+                like_list_request.url = string.Format(this.base_url + "/api/posts/post/post_{0}/likes/?ordering=-date", post_object.object_slug);
 
             }
 
-            post_comment_request.request_method = "GET";
+            like_list_request.request_method = "GET";
 
-            post_comment_request.require_auth = true;
+            like_list_request.require_auth = true;
 
-            RequestObject post_comments = await this.MakeWebRequest4<LikeListSearchData>(post_comment_request);
+            RequestObject like_list = await this.MakeWebRequest<LikeListSearchData>(like_list_request);
 
-            if (post_comments.request_status == "SUCCESS")
+            if (like_list.request_status == "SUCCESS")
             {
-                like_list_response_object = post_comments.response_data_object as LikeListSearchData;
+                like_list_response_object = like_list.response_data_object as LikeListSearchData;
             }
         }
         catch (System.Exception ex)
@@ -1666,30 +1666,30 @@ public partial class RestAPI : MonoBehaviour
         FollowerListSearchData follower_list_response_object = default(FollowerListSearchData);
         try
         {
-            RequestObject post_comment_request = new RequestObject();
+            RequestObject follower_list_request = new RequestObject();
 
             if (next != null)
             {
-                post_comment_request.url = next;
+                follower_list_request.url = next;
             }
             else if (previous != null)
             {
-                post_comment_request.url = previous;
+                follower_list_request.url = previous;
             }
             else
             {
-                post_comment_request.url = string.Format(this.base_url + "/api/posts/post/post_{0}/followers/?ordering=-date", post_object.object_slug);
+                follower_list_request.url = string.Format(this.base_url + "/api/posts/post/post_{0}/followers/?ordering=-date", post_object.object_slug);
             }
 
-            post_comment_request.request_method = "GET";
+            follower_list_request.request_method = "GET";
 
-            post_comment_request.require_auth = true;
+            follower_list_request.require_auth = true;
 
-            RequestObject post_comments = await this.MakeWebRequest4<FollowerListSearchData>(post_comment_request);
+            RequestObject follower_list = await this.MakeWebRequest<FollowerListSearchData>(follower_list_request);
 
-            if (post_comments.request_status == "SUCCESS")
+            if (follower_list.request_status == "SUCCESS")
             {
-                follower_list_response_object = post_comments.response_data_object as FollowerListSearchData;
+                follower_list_response_object = follower_list.response_data_object as FollowerListSearchData;
             }
         }
         catch (System.Exception ex)
@@ -1705,30 +1705,30 @@ public partial class RestAPI : MonoBehaviour
         FollowerListSearchData follower_list_response_object = default(FollowerListSearchData);
         try
         {
-            RequestObject post_comment_request = new RequestObject();
+            RequestObject follower_list_request = new RequestObject();
 
             if (next != null)
             {
-                post_comment_request.url = next;
+                follower_list_request.url = next;
             }
             else if (previous != null)
             {
-                post_comment_request.url = previous;
+                follower_list_request.url = previous;
             }
             else
             {
-                post_comment_request.url = string.Format(this.base_url + "/api/accounts/users/{0}/followers/?ordering=-date", user_object.username);
+                follower_list_request.url = string.Format(this.base_url + "/api/accounts/users/{0}/followers/?ordering=-date", user_object.username);
             }
 
-            post_comment_request.request_method = "GET";
+            follower_list_request.request_method = "GET";
 
-            post_comment_request.require_auth = true;
+            follower_list_request.require_auth = true;
 
-            RequestObject post_comments = await this.MakeWebRequest4<FollowerListSearchData>(post_comment_request);
+            RequestObject follower_list = await this.MakeWebRequest<FollowerListSearchData>(follower_list_request);
 
-            if (post_comments.request_status == "SUCCESS")
+            if (follower_list.request_status == "SUCCESS")
             {
-                follower_list_response_object = post_comments.response_data_object as FollowerListSearchData;
+                follower_list_response_object = follower_list.response_data_object as FollowerListSearchData;
             }
         }
         catch (System.Exception ex)
@@ -1744,30 +1744,30 @@ public partial class RestAPI : MonoBehaviour
         FollowerListSearchData follower_list_response_object = default(FollowerListSearchData);
         try
         {
-            RequestObject post_comment_request = new RequestObject();
+            RequestObject following_list_request = new RequestObject();
 
             if (next != null)
             {
-                post_comment_request.url = next;
+                following_list_request.url = next;
             }
             else if (previous != null)
             {
-                post_comment_request.url = previous;
+                following_list_request.url = previous;
             }
             else
             {
-                post_comment_request.url = string.Format(this.base_url + "/api/accounts/users/{0}/following/?ordering=-date", user_object.username);
+                following_list_request.url = string.Format(this.base_url + "/api/accounts/users/{0}/following/?ordering=-date", user_object.username);
             }
 
-            post_comment_request.request_method = "GET";
+            following_list_request.request_method = "GET";
 
-            post_comment_request.require_auth = true;
+            following_list_request.require_auth = true;
 
-            RequestObject post_comments = await this.MakeWebRequest4<FollowerListSearchData>(post_comment_request);
+            RequestObject following_list = await this.MakeWebRequest<FollowerListSearchData>(following_list_request);
 
-            if (post_comments.request_status == "SUCCESS")
+            if (following_list.request_status == "SUCCESS")
             {
-                follower_list_response_object = post_comments.response_data_object as FollowerListSearchData;
+                follower_list_response_object = following_list.response_data_object as FollowerListSearchData;
             }
         }
         catch (System.Exception ex)
@@ -1780,41 +1780,41 @@ public partial class RestAPI : MonoBehaviour
 
     public async Task<BlockingListSearchData> GetUserBlocking(People.User user_object, string url_override = null, string next = null, string previous = null)
     {
-        BlockingListSearchData follower_list_response_object = default(BlockingListSearchData);
+        BlockingListSearchData blocking_list_response_object = default(BlockingListSearchData);
         try
         {
-            RequestObject post_comment_request = new RequestObject();
+            RequestObject blocking_list_request = new RequestObject();
 
             if (next != null)
             {
-                post_comment_request.url = next;
+                blocking_list_request.url = next;
             }
             else if (previous != null)
             {
-                post_comment_request.url = previous;
+                blocking_list_request.url = previous;
             }
             else
             {
-                post_comment_request.url = string.Format(this.base_url + "/api/accounts/users/{0}/blocking/?ordering=-date", user_object.username);
+                blocking_list_request.url = string.Format(this.base_url + "/api/accounts/users/{0}/blocking/?ordering=-date", user_object.username);
             }
 
-            post_comment_request.request_method = "GET";
+            blocking_list_request.request_method = "GET";
 
-            post_comment_request.require_auth = true;
+            blocking_list_request.require_auth = true;
 
-            RequestObject post_comments = await this.MakeWebRequest4<BlockingListSearchData>(post_comment_request);
+            RequestObject blocking_list = await this.MakeWebRequest<BlockingListSearchData>(blocking_list_request);
 
-            if (post_comments.request_status == "SUCCESS")
+            if (blocking_list.request_status == "SUCCESS")
             {
-                follower_list_response_object = post_comments.response_data_object as BlockingListSearchData;
+                blocking_list_response_object = blocking_list.response_data_object as BlockingListSearchData;
             }
         }
         catch (System.Exception ex)
         {
-            follower_list_response_object = null;
+            blocking_list_response_object = null;
         }
 
-        return follower_list_response_object;
+        return blocking_list_response_object;
     }
 
     public async Task<ActionListSearchData> GetUserFeed(People.User user_object, string url_override = null, string next = null, string previous = null)
@@ -1846,7 +1846,7 @@ public partial class RestAPI : MonoBehaviour
 
             action_request.require_auth = true;
 
-            RequestObject action_list = await this.MakeWebRequest4<ActionListSearchData>(action_request);
+            RequestObject action_list = await this.MakeWebRequest<ActionListSearchData>(action_request);
 
             if (action_list.request_status == "SUCCESS")
             {
@@ -1862,18 +1862,18 @@ public partial class RestAPI : MonoBehaviour
     }
 
 
-    public async Task<RequestObject> MakeWebRequest4(RequestObject request_object, Action<string> action = null)
+    public async Task<RequestObject> MakeWebRequest(RequestObject request_object, Action<string> action = null)
     {
         // On this path response_data_object is an untyped JSON value, so callers of this overload
         // read the raw response_data_json text instead.
-        request_object = await this._MakeWebRequest4<RequestObject>(request_object, null, false);
+        request_object = await this._MakeWebRequest<RequestObject>(request_object, null, false);
 
         return request_object;
     }
 
-    public async Task<RequestObject> MakeWebRequest4<T>(RequestObject request_object, Action<string> action = null)
+    public async Task<RequestObject> MakeWebRequest<T>(RequestObject request_object, Action<string> action = null)
     {
-        request_object = await this._MakeWebRequest4<T>(request_object, null, true);
+        request_object = await this._MakeWebRequest<T>(request_object, null, true);
 
         return request_object;
     }
@@ -1885,7 +1885,7 @@ public partial class RestAPI : MonoBehaviour
     /// including a body that cannot be parsed into T. Callers read request_status inside their own
     /// try blocks, so a null here ends in their catch or fallback value.
     /// </summary>
-    private async Task<RequestObject> _MakeWebRequest4<T>(RequestObject request_object, Action<string> action = null, bool deserialize_type = false)
+    private async Task<RequestObject> _MakeWebRequest<T>(RequestObject request_object, Action<string> action = null, bool deserialize_type = false)
     {
         try
         {
@@ -1966,7 +1966,7 @@ public partial class RestAPI : MonoBehaviour
     }
 
     /// <summary>
-    /// This sends through MakeWebRequestProc rather than _MakeWebRequest4, so the check cannot
+    /// This sends through MakeWebRequestProc rather than _MakeWebRequest, so the check cannot
     /// trigger another login check. The incoming login_passed value is always replaced.
     /// </summary>
     private async Task<bool> UserLoginCheck(bool login_passed, bool prompt_user = false)
@@ -1981,7 +1981,7 @@ public partial class RestAPI : MonoBehaviour
 
         // The session counts as valid whenever the raw response text contains "user_logged_in".
         // Nothing is parsed, so the check depends on that exact spelling from the server. A null
-        // body throws here, and _MakeWebRequest4 then returns null.
+        // body throws here, and _MakeWebRequest then returns null.
         if (user_login_check_confirmation.response_data_json.Contains("user_logged_in"))
         {
             login_passed = true;

@@ -76,7 +76,7 @@ public partial class RestAPI
             post_request.request_method = "GET";
             post_request.require_auth = true;
 
-            RequestObject post = await this.MakeWebRequest4<PostObjectData>(post_request);
+            RequestObject post = await this.MakeWebRequest<PostObjectData>(post_request);
 
             if (post.request_status == "SUCCESS")
             {

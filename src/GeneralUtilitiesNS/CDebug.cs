@@ -16,12 +16,12 @@ namespace GeneralUtilitiesNS
             }
         }
         
-        public static void Log<T>(T args, T args2)
+        public static void Log<T>(T args, T detail)
         {
             if (enable_debug_log)
             {
 #if UNITY_EDITOR
-                Debug.Log(args + "------ " + args2);
+                Debug.Log(args + "------ " + detail);
 #endif
             }
         }
@@ -36,12 +36,12 @@ namespace GeneralUtilitiesNS
             }
         }
         
-        public static void LogError<T>(T args, T args2)
+        public static void LogError<T>(T args, T detail)
         {
             if (enable_debug_log)
             {
 #if UNITY_EDITOR
-                Debug.LogError(args + "------ " + args2);
+                Debug.LogError(args + "------ " + detail);
 #endif
             }
         }
@@ -56,12 +56,12 @@ namespace GeneralUtilitiesNS
             }
         }
         
-        public static void LogWarning<T>(T args, T args2)
+        public static void LogWarning<T>(T args, T detail)
         {
             if (enable_debug_log)
             {
 #if UNITY_EDITOR
-                Debug.LogWarning(args + "------ " + args2);
+                Debug.LogWarning(args + "------ " + detail);
 #endif
             }
         }
