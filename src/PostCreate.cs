@@ -229,10 +229,8 @@ public partial class PostCreate : MonoBehaviour
 
 
         // Captures the inputs and the GPS reading before the send starts.
-        var current_title = created_title; 
         var current_content_text = ContentTextInput.text;
         var current_lon = GPS.Instance.longitude;
-        var current_publish = publish;
         var current_post_type = Instance.current_post_type;
 
 
@@ -240,7 +238,7 @@ public partial class PostCreate : MonoBehaviour
                 object_user: "object_user",
                 post_object_name: "TESTPOST",
                 object_name: "testPost",
-                object_title: current_title,
+                object_title: created_title,
                 object_text: current_content_text,
                 object_description: DescriptionInput.text,
                 object_slug: string.Empty,
@@ -263,7 +261,7 @@ public partial class PostCreate : MonoBehaviour
                 object_likes_count: 0,
                 object_followers_count: 0,
                 object_views_count: 0,
-                publish: current_publish,
+                publish: publish,
                 view_mode: General.ViewMode.ArMode,
                 post: null,
                 url_links_enabled: true,
@@ -1038,7 +1036,7 @@ public partial class PostCreate : MonoBehaviour
             {
                 try
                 {
-                    var max_cycle = 0;
+                    var playing_videos_count = 0;
                     // Iterates a copy, because scene_posts can change while the loop runs.
                     List<GameObject> current_posts = new List<GameObject>(PostCreate.Instance.scene_posts);
                     foreach (GameObject post in current_posts)
@@ -1047,11 +1045,11 @@ public partial class PostCreate : MonoBehaviour
                         {
                             if (post.GetComponent<PostObject>().ContentVideoObject.isPlaying)
                             {
-                                max_cycle += 1;
+                                playing_videos_count += 1;
                             }
                         }
                     }
-                    active_videos_count = max_cycle;
+                    active_videos_count = playing_videos_count;
 
                    
                 }

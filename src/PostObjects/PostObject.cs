@@ -155,7 +155,7 @@ namespace PostObjects
             AwaitExtensions.WrapErrors(RefreshLikesPositionCheck());
             AwaitExtensions.WrapErrors(RefreshFollowersPositionCheck());
             AwaitExtensions.WrapErrors(PlayVidIfInViewRoutine());
-            AwaitExtensions.WrapErrors(DetectIfSceneByCamera());
+            AwaitExtensions.WrapErrors(DetectIfSeenByCamera());
         }
         async Task RepeatingFunctionsService()
         {
@@ -304,21 +304,21 @@ namespace PostObjects
         {
             
             // Object World Position
-            worldspace_lat = gameObject.transform.transform.localPosition.z;
-            worldspace_lon = gameObject.transform.transform.localPosition.x;
-            worldspace_alt = gameObject.transform.transform.localPosition.y;
+            worldspace_lat = gameObject.transform.localPosition.z;
+            worldspace_lon = gameObject.transform.localPosition.x;
+            worldspace_alt = gameObject.transform.localPosition.y;
 
 
             // Object Size
             RectTransform ObjRect = gameObject.GetComponent<RectTransform>();
 
             // Object Scale 
-            worldspace_scale_x = (float)0.002;
-            worldspace_scale_y = (float)0.002;
-            worldspace_scale_z = (float)0.002;
-            mapspace_scale_x = (float)0.025;
-            mapspace_scale_y = (float)0.025;
-            mapspace_scale_z = (float)0.025;
+            worldspace_scale_x = 0.002f;
+            worldspace_scale_y = 0.002f;
+            worldspace_scale_z = 0.002f;
+            mapspace_scale_x = 0.025f;
+            mapspace_scale_y = 0.025f;
+            mapspace_scale_z = 0.025f;
 
             // Object Rotation
             worldspace_rotation_x = ObjRect.localEulerAngles.x;
@@ -482,22 +482,22 @@ namespace PostObjects
             // then overwritten for the current mode.
             gameObject.transform.SetParent(active_cam.transform);            
 
-            double z = (double)0.06 * (double)Mathf.Tan((float)(active_cam.fieldOfView * 0.5 * Mathf.Deg2Rad));            
+            double z = 0.06 * Mathf.Tan((float)(active_cam.fieldOfView * 0.5 * Mathf.Deg2Rad));            
             double y = z * active_cam.aspect;
-            z = y / (double)active_cam.aspect;
+            z = y / active_cam.aspect;
 
             // Only AR and map modes set a transform. In any other mode the post keeps its previous
             // local values under the camera.
             if (General.Instance.view_mode == General.ViewMode.ArMode)
             {                
-                gameObject.GetComponent<RectTransform>().localScale = new Vector3((float)(0.00017), (float)(0.00017), (float)(0.00017));
+                gameObject.GetComponent<RectTransform>().localScale = new Vector3(0.00017f, 0.00017f, 0.00017f);
                 gameObject.GetComponent<RectTransform>().localPosition = new Vector3(0.0f, 0.02f, 0.32f);
                 gameObject.GetComponent<RectTransform>().localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);        
             }
 
             if (General.Instance.view_mode == General.ViewMode.MapMode)
             {                
-                gameObject.GetComponent<RectTransform>().localScale = new Vector3((float)(0.0003), (float)(0.0003), (float)(0.0003));
+                gameObject.GetComponent<RectTransform>().localScale = new Vector3(0.0003f, 0.0003f, 0.0003f);
                 gameObject.GetComponent<RectTransform>().localPosition = new Vector3(0.0f, 0.02f, 0.32f);
                 gameObject.GetComponent<RectTransform>().localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);
 
@@ -524,15 +524,15 @@ namespace PostObjects
                 // Other modes reattach the post but do not restore scale, position or rotation.
                 if (General.Instance.view_mode == General.ViewMode.ArMode)
                 {
-                    gameObject.GetComponent<RectTransform>().localScale = new Vector3((float)(worldspace_scale_x), (float)(worldspace_scale_y), (float)(worldspace_scale_z));
-                    gameObject.GetComponent<RectTransform>().localPosition = new Vector3((float)worldspace_lon, (float)(worldspace_alt), (float)(worldspace_lat));
+                    gameObject.GetComponent<RectTransform>().localScale = new Vector3(worldspace_scale_x, worldspace_scale_y, worldspace_scale_z);
+                    gameObject.GetComponent<RectTransform>().localPosition = new Vector3(worldspace_lon, worldspace_alt, worldspace_lat);
                     gameObject.GetComponent<RectTransform>().localRotation = Quaternion.Euler(worldspace_rotation_x, worldspace_rotation_y, worldspace_rotation_z);
                 }
 
                 if (General.Instance.view_mode == General.ViewMode.MapMode)
                 {
-                    gameObject.GetComponent<RectTransform>().localScale = new Vector3((float)(mapspace_scale_x), (float)(mapspace_scale_y), (float)(mapspace_scale_z));
-                    gameObject.GetComponent<RectTransform>().localPosition = new Vector3((float)worldspace_lon, (float)(worldspace_alt), (float)(worldspace_lat));
+                    gameObject.GetComponent<RectTransform>().localScale = new Vector3(mapspace_scale_x, mapspace_scale_y, mapspace_scale_z);
+                    gameObject.GetComponent<RectTransform>().localPosition = new Vector3(worldspace_lon, worldspace_alt, worldspace_lat);
                     gameObject.GetComponent<RectTransform>().localRotation = Quaternion.Euler(worldspace_rotation_x, worldspace_rotation_y, worldspace_rotation_z);
 
                 }
@@ -828,7 +828,7 @@ namespace PostObjects
             }
         }
 
-        async Task DetectIfSceneByCamera()
+        async Task DetectIfSeenByCamera()
         {
             // This needs some tiny dealy to make sure the containers are assigned and ready
 
