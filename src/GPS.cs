@@ -319,10 +319,8 @@ public class GPS : MonoBehaviour
     {
         Dictionary<string, float> coord;
 
-        double temp_lon = this.longitude;
-        double temp_lat = this.latitude;
         //scale down from 1:1 real world gps positions (x,z)
-        coord = ConvertRealToWorld(temp_lon, altitude, temp_lat);
+        coord = ConvertRealToWorld(this.longitude, altitude, this.latitude);
         // The height 1.24 must match the value used in RefreshInitialWorldCoordinates.
         General.Instance.CameraTranslateContainer.transform.localPosition = new Vector3(coord["worldspace_lon"], 1.24f,
             coord["worldspace_lat"]);

@@ -237,15 +237,15 @@ public class Map : MonoBehaviour
 
             string url = string.Format(map_base_url + "{6}styles/{5}/static/{0},{1},{2}/{3}x{4}.png?key={7}", longitude, latitude, _settings.zoom, width, height, style, tag_prefix, map_key);
 
-            var masterTileMaterial = MasterTile.GetComponent<Renderer>();
-            var material = masterTileMaterial.material;
+            var masterTileRenderer = MasterTile.GetComponent<Renderer>();
+            var material = masterTileRenderer.material;
 
             // The static image is applied to MasterTile's material. The tile plane used by
             // loadTiles is not touched here.
             var tex = await GeneralUtilities.Instance.SetImageFromUrl(url, null, null, true);
 
             material.mainTexture = tex;
-            masterTileMaterial = null;
+            masterTileRenderer = null;
             material = null;
 
             ScaleMap(_settings.zoom);
@@ -304,7 +304,7 @@ public class Map : MonoBehaviour
         }
 
         // Worked number: a factor of 0.001 gives a uniform scale of 111.133.
-        float scale = (float)111133.0 * zoom_scale_factor;
+        float scale = 111133f * zoom_scale_factor;
 
         tiles_container.transform.localScale = new Vector3(scale, scale, scale);
     }
