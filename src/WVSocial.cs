@@ -688,13 +688,13 @@ public class WVSocial : MonoBehaviour
         blocking_list_search_data = new_blocking_list_search_data;
         blocking_page_results_count = new_blocking_list_search_data.results.Count;
 
-        foreach (BlockObjectData follower in blocking_list_search_data.results.ToList())
+        foreach (BlockObjectData block in blocking_list_search_data.results.ToList())
         {
             try
             {
-                People.User user_search = await RestAPI.Instance.GetUser(follower.blocked_user.username);
+                People.User user_search = await RestAPI.Instance.GetUser(block.blocked_user.username);
 
-                follower.blocked_user = user_search;
+                block.blocked_user = user_search;
             }
             catch (Exception ex)
             {
@@ -709,7 +709,7 @@ public class WVSocial : MonoBehaviour
             }
         }
 
-        foreach (BlockObjectData follower in blocking_list_search_data.results)
+        foreach (BlockObjectData block in blocking_list_search_data.results)
         {
             try
             {
@@ -720,7 +720,7 @@ public class WVSocial : MonoBehaviour
                     
                     FollowerObject FollowerObject_Object = FollowerGameObject.GetComponent<FollowerObject>();
                     
-                    FollowerObject_Object.SetUpFollower(follower, true);
+                    FollowerObject_Object.SetUpFollower(block, true);
                 }
                 catch (Exception wtf)
                 {
@@ -797,10 +797,10 @@ public class WVSocial : MonoBehaviour
     /// </summary>
     public async Task LoadUserFeed(string next = null, string previous = null)
     {
-        ActionListSearchData new_action_object = await RestAPI.Instance.GetUserFeed(UserObjects.User.Instance.user, null, next);
+        ActionListSearchData new_action_list_search_data = await RestAPI.Instance.GetUserFeed(UserObjects.User.Instance.user, null, next);
 
-        action_list_search_data = new_action_object;
-        action_page_results_count = new_action_object.results.Count;
+        action_list_search_data = new_action_list_search_data;
+        action_page_results_count = new_action_list_search_data.results.Count;
 
         foreach (ActionObjectData action in action_list_search_data.results.ToList())
         {
@@ -816,11 +816,11 @@ public class WVSocial : MonoBehaviour
                         {
                             // Keeps the text after the last "/cursor=". For example,
                             // "a/cursor=xyz" gives "xyz". A URL without the marker is kept whole.
-                            int begin_next_url_index = action.video_url.Contains("/cursor=") ? action.video_url.LastIndexOf("/cursor=") + 8 : 0;
-                            action.video_url = action.video_url.Substring(begin_next_url_index);
+                            int cursor_start_index = action.video_url.Contains("/cursor=") ? action.video_url.LastIndexOf("/cursor=") + 8 : 0;
+                            action.video_url = action.video_url.Substring(cursor_start_index);
                             // Taking a substring of the full length leaves the string as it is.
-                            int end_next_url_index = action.video_url.Length;
-                            action.video_url = action.video_url.Substring(0, end_next_url_index);
+                            int cursor_end_index = action.video_url.Length;
+                            action.video_url = action.video_url.Substring(0, cursor_end_index);
                             
                             // An empty remainder, such as a URL ending in the marker, adds no
                             // item.
@@ -873,10 +873,10 @@ public class WVSocial : MonoBehaviour
                         
                         try
                         {
-                            int begin_next_url_index = action.video_url.Contains("/cursor=") ? action.video_url.LastIndexOf("/cursor=") + 8 : 0;
-                            action.video_url = action.video_url.Substring(begin_next_url_index);
-                            int end_next_url_index = action.video_url.Length;
-                            action.video_url = action.video_url.Substring(0, end_next_url_index);
+                            int cursor_start_index = action.video_url.Contains("/cursor=") ? action.video_url.LastIndexOf("/cursor=") + 8 : 0;
+                            action.video_url = action.video_url.Substring(cursor_start_index);
+                            int cursor_end_index = action.video_url.Length;
+                            action.video_url = action.video_url.Substring(0, cursor_end_index);
                             
                             if (!string.IsNullOrEmpty(action.video_url))
                             {
