@@ -44,8 +44,6 @@ namespace UnityEngine.Networking
         internal static readonly HttpClient http = new HttpClient();
 
         private UnityWebRequestAsyncOperation operation;
-        internal byte[] body;
-        internal string body_content_type;
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
@@ -74,7 +72,7 @@ namespace UnityEngine.Networking
         {
             try
             {
-                (long code, byte[] content) = await Fetch(url, method, body, body_content_type);
+                (long code, byte[] content) = await Fetch(url, method, null, null);
                 if (code >= 400) isHttpError = true;
                 if (downloadHandler != null) downloadHandler.received = content;
             }
@@ -146,7 +144,7 @@ namespace UnityEngine
         private readonly AsyncOperation operation = new AsyncOperation();
         private byte[] received;
 
-        public WWW(string url) : this(url, (WWWForm)null) { }
+        public WWW(string url) : this(url, null) { }
 
         public WWW(string url, WWWForm form)
         {
