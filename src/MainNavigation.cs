@@ -179,8 +179,8 @@ public class MainNavigation : MonoBehaviour
         Map.Instance.ReloadMap();
         // This is called twice in a row. Each call resets every tagged post under the world root
         // to its original world space.
-        SetPostsToWorldPostsToWorlsSpaceScale();
-        SetPostsToWorldPostsToWorlsSpaceScale();
+        SetWorldPostsToOriginalWorldSpace();
+        SetWorldPostsToOriginalWorldSpace();
         foreach (Transform post_item in ARCamera.Instance.ARCameraObject.transform)
         {
             if (post_item.tag == "Post")
@@ -190,7 +190,7 @@ public class MainNavigation : MonoBehaviour
         }
     }
 
-    private static void SetPostsToWorldPostsToWorlsSpaceScale()
+    private static void SetWorldPostsToOriginalWorldSpace()
     {
         foreach (Transform post_item in General.Instance.World.transform)
         {
